@@ -1,0 +1,193 @@
+using Devart.Common.Entity;
+using System;
+using System.Collections.Generic;
+
+namespace Devart.Data.SQLite.Entity
+{
+  internal partial class SQLiteSqlGenerator : TranslationContext
+  {
+    public SQLiteSqlGenerator(EntityProviderContext context)
+      : base(context)
+    {
+    }
+
+    /// <summary>
+    /// Lazily builds one shared generator from the "SQLite" schema; the check and assignment are
+    /// not locked, so concurrent first calls may each build one.
+    /// </summary>
+    internal static SQLiteSqlGenerator GetInstance()
+    {
+      return SQLiteSqlGenerator.instance ?? (SQLiteSqlGenerator.instance = new SQLiteSqlGenerator(Registry.Instance.GetSchema("SQLite")));
+    }
+
+    /// <summary>
+    /// Both apply kinds always end in NotSupportedException; any other kind gets ArgumentException
+    /// instead.
+    /// </summary>
+    public override SqlFragment TranslateApply(JoinExpression2 expression)
+    {
+      string Str;
+      if (expression.ExpressionKind == DbExpressionKind.OuterApply)
+      {
+        Str = "OUTER APPLY";
+      }
+      else
+      {
+        if (expression.ExpressionKind != DbExpressionKind.CrossApply)
+          throw new ArgumentException(string.Format("Unexpected expression kind '{0}'", (object) expression.ExpressionKind));
+        Str = "CROSS APPLY";
+      }
+      throw new NotSupportedException(string.Format("{0} is not supported by SQLite.", (object) Str));
+    }
+
+    /// <summary>
+    /// Builds the row limit of a take. The limit clause is rebuilt keeping any skip already set, so
+    /// a skip applied earlier survives.
+    /// </summary>
+    public override SqlFragment TranslateLimit(LimitExpression expression)
+    {
+      SQLiteSelectStatement statement = (SQLiteSelectStatement) this.VisitExpressionEnsureSqlStatement(expression.Limit(), false);
+      SqlSymbol fromSymbol;
+      // An incompatible inner statement is wrapped as a subquery aliased "top" before the limit is
+      // attached.
+      if (!this.IsCompatible((SqlSelectStatement) statement, expression.ExpressionKind))
+      {
+        statement = (SQLiteSelectStatement) this.CreateNewSelectStatement((SqlSelectStatement) statement, "top", expression.Limit(), out fromSymbol);
+        this.AddFromSymbol((SqlSelectStatement) statement, "top", fromSymbol, false);
+      }
+      SQLiteLimitClause limitClause;
+      if (statement.LimitClause() == null)
+        limitClause = new SQLiteLimitClause(null, base.Translate(expression.Offset()));
+      else
+        limitClause = new SQLiteLimitClause(statement.LimitClause().Skip(), base.Translate(expression.Offset()));
+      statement.SetLimitClause(limitClause);
+      return (SqlFragment) statement;
+    }
+
+    /// <summary>
+    /// Set operations arrive as constant literals here and are written out exactly as constants.
+    /// </summary>
+    public override SqlFragment TranslateSetOperation(ConstantLiteral expression)
+    {
+      return base.TranslateConstant(expression);
+    }
+
+    /// <summary>
+    /// Builds the skip part of paging. Any row limit already on the statement is kept when the
+    /// clause is rebuilt.
+    /// </summary>
+    public override SqlFragment TranslateSkip(SkipExpression expression)
+    {
+      SqlSymbol fromSymbol;
+      SQLiteSelectStatement statement = (SQLiteSelectStatement) this.VisitInputExpression(expression.Input().Expression, expression.Input().VariableName, expression.Input().Expression, out fromSymbol);
+      if (!this.IsCompatible((SqlSelectStatement) statement, expression.ExpressionKind))
+        statement = (SQLiteSelectStatement) this.CreateNewSelectStatement((SqlSelectStatement) statement, expression.Input().VariableName, expression.Input().Expression, out fromSymbol);
+      // Sort keys are resolved in their own scope with the statement pushed, so their column names
+      // bind to this input; stack and scope are popped in reverse order.
+      if (expression.SortKeys().Count > 0)
+      {
+        selectStatementStack.Push((SqlSelectStatement) statement);
+        symbolTable.EnterScope();
+        this.AddFromSymbol((SqlSelectStatement) statement, expression.Input().VariableName, fromSymbol);
+        this.AddSortKeys(statement.OrderBy(), (IList<SortKey>) expression.SortKeys());
+        symbolTable.ExitScope();
+        selectStatementStack.Pop();
+      }
+      SQLiteLimitClause limitClause;
+      if (statement.LimitClause() == null)
+        limitClause = new SQLiteLimitClause(base.Translate(expression.Count()), null);
+      else
+        limitClause = new SQLiteLimitClause(base.Translate(expression.Count()), statement.LimitClause().Limit());
+      statement.SetLimitClause(limitClause);
+      return (SqlFragment) statement;
+    }
+
+    protected override SqlSelectStatement CreateFragment()
+    {
+      return (SqlSelectStatement) new SQLiteSelectStatement(this);
+    }
+
+    /// <summary>
+    /// Writes the value as CAST(value AS type). A kind not listed leaves the type name null, so
+    /// nothing follows AS.
+    /// </summary>
+    protected override void WriteCast(
+      SqlStringBuilder builder,
+      object value,
+      ITypeDescriptor type)
+    {
+      PrimitiveTypeKind primitiveTypeKind = type.PrimitiveTypeKind;
+      string str = (string) null;
+      switch (primitiveTypeKind)
+      {
+        case PrimitiveTypeKind.Binary:
+          str = "blob";
+          break;
+        case PrimitiveTypeKind.String:
+          str = "text";
+          break;
+        case PrimitiveTypeKind.DateTime:
+          str = "datetime";
+          break;
+        case PrimitiveTypeKind.Single:
+          str = "real";
+          break;
+        case PrimitiveTypeKind.Double:
+          str = "double";
+          break;
+        case PrimitiveTypeKind.Decimal:
+          str = "numeric";
+          break;
+        case PrimitiveTypeKind.Byte:
+        // Byte and SByte share one target type.
+        case PrimitiveTypeKind.SByte:
+          str = "TINYINT";
+          break;
+        case PrimitiveTypeKind.Int16:
+          str = "smallint";
+          break;
+        case PrimitiveTypeKind.Int32:
+          str = "int32";
+          break;
+        case PrimitiveTypeKind.Int64:
+          str = "bigint";
+          break;
+        case PrimitiveTypeKind.Boolean:
+          str = "boolean";
+          break;
+        case PrimitiveTypeKind.Guid:
+          str = "guid";
+          break;
+      }
+      builder.Append((object) " CAST(");
+      this.WriteConstant(builder, value);
+      builder.Append((object) " AS ");
+      builder.Append((object) str);
+      builder.Append((object) ")");
+    }
+
+    /// <summary>
+    /// The writer, function mapper and translator are all SQLite-specific; the writer uses this
+    /// generator's context.
+    /// </summary>
+    protected override SqlWriterBase CreateSqlWriter()
+    {
+      return (SqlWriterBase) new SQLiteSqlWriter(this.GetRawCommand());
+    }
+
+    protected override FunctionMapperBase GetFunctionMapper()
+    {
+      return (FunctionMapperBase) SQLiteFunctionMapper.Instance;
+    }
+
+    protected override FunctionTranslatorBase CreateExpressionFactory()
+    {
+      return (FunctionTranslatorBase) new SqliteFunctionTranslator(this);
+    }
+
+    internal SQLiteProviderContext GetRawCommand()
+    {
+      return (SQLiteProviderContext) this.GetContext();
+    }
+  }
+}
