@@ -9,6 +9,11 @@ namespace Devart.Common.Entity
   /// </summary>
   internal static class DbExpressionTypeResolver
   {
+    public static ITypeDescriptor GetExpressionType(DbExpression expression)
+    {
+      return expression.Accept<ITypeDescriptor>(new FirstTypeFinder());
+    }
+
     /// <summary>
     /// Each Visit returns either the node itself when it carries a type, a recursion into one
     /// child, or NoType.
@@ -26,7 +31,7 @@ namespace Devart.Common.Entity
 
       public override ITypeDescriptor VisitNavigation(JoinExpression2 e)
       {
-        return e.Left.Expression.Accept<ITypeDescriptor>(this);
+        return e.Left().Expression.Accept<ITypeDescriptor>(this);
       }
 
       /// <summary>
@@ -169,12 +174,12 @@ namespace Devart.Common.Entity
 
       public override ITypeDescriptor VisitNested(LikeExpression e)
       {
-        return e.Input.Accept<ITypeDescriptor>(this);
+        return e.Input().Accept<ITypeDescriptor>(this);
       }
 
       public override ITypeDescriptor VisitCollection(LimitExpression e)
       {
-        return e.Limit.Accept<ITypeDescriptor>(this);
+        return e.Limit().Accept<ITypeDescriptor>(this);
       }
 
       /// <summary>
@@ -250,16 +255,16 @@ namespace Devart.Common.Entity
       /// </summary>
       public override ITypeDescriptor VisitColumnList(ScanExpression e)
       {
-        if (e.Columns.Count() == 1)
+        if (e.Columns().Count() == 1)
         {
-          return e.Columns.First().Accept<ITypeDescriptor>(this);
+          return e.Columns().First().Accept<ITypeDescriptor>(this);
         }
         return NoType;
       }
 
       public override ITypeDescriptor VisitValueSet(SkipExpression e)
       {
-        return e.Input.Expression.Accept<ITypeDescriptor>(this);
+        return e.Input().Expression.Accept<ITypeDescriptor>(this);
       }
 
       public override ITypeDescriptor VisitSort(SortExpression e)
@@ -297,7 +302,7 @@ namespace Devart.Common.Entity
       /// </summary>
       public override ITypeDescriptor VisitSelect(SkipTakeExpression e)
       {
-        return e.SkipClause.Accept<ITypeDescriptor>(this);
+        return e.SkipClause().Accept<ITypeDescriptor>(this);
       }
 
       /// <summary>

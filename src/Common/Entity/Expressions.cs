@@ -83,7 +83,7 @@ namespace Devart.Common.Entity
     {
       // The cast is lazy and throws when enumerated if an argument is not a
       // ParameterReferenceExpression.
-      return GetArguments().Select(item => (ParameterReferenceExpression)item);
+      return Arguments.Select(item => (ParameterReferenceExpression)item);
     }
 
     private INamedType2 NamedType
@@ -226,12 +226,12 @@ namespace Devart.Common.Entity
 
     public PropertyExpression GetPropertyExpression()
     {
-      return (PropertyExpression)Argument;
+      return (PropertyExpression)Argument();
     }
 
     public void SetPropertyExpression(PropertyExpression value)
     {
-      base.Argument = value;
+      base.SetArgument(value);
     }
 
     public PrimitiveTypeKind GetArgumentType()
@@ -270,9 +270,9 @@ namespace Devart.Common.Entity
     private ConstantLiteral GetLiteral()
     {
       // With no items, every getter that reads the literal throws.
-      if (Items.Count == 0)
+      if (Items().Count == 0)
         throw new InvalidOperationException("Empty Arguments collection.");
-      return (ConstantLiteral)Items[0];
+      return (ConstantLiteral)Items()[0];
     }
   }
 }

@@ -1,0 +1,9 @@
+namespace Devart.Common.Entity
+{
+  internal partial class LimitExpression
+  {
+    private DbExpression limit;
+    private DbExpression offset;
+    private bool isPercent;
+  }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Devart.Common.Entity
+{
+  internal partial class TableDefinition
+  {
+    private List<ColumnDefinition> columnDefinitions;
+  }
+}
