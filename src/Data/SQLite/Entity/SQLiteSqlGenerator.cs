@@ -116,7 +116,7 @@ namespace Devart.Data.SQLite.Entity
       object value,
       ITypeDescriptor type)
     {
-      PrimitiveTypeKind primitiveTypeKind = type.PrimitiveTypeKind;
+      PrimitiveTypeKind primitiveTypeKind = type.GetTypeKind();
       string str = (string) null;
       switch (primitiveTypeKind)
       {

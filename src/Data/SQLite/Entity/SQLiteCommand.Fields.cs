@@ -1,0 +1,8 @@
+namespace Devart.Data.SQLite.Entity
+{
+  internal partial class SQLiteCommand
+  {
+    private int batchSize;
+    private SQLiteProviderContext entityContext;
+  }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+  public class QueryTests
+  {
+    private readonly Shop shop = new Shop(TestDatabase.Create(TestDatabase.Items));
+
+    [Fact]
+    public void SkipAndTakePage()
+    {
+      IQueryable<string> page = shop.Items.OrderBy(i => i.Name).Skip(1).Take(2).Select(i => i.Name);
+      Assert.Contains("LIMIT 2 OFFSET 1", page.ToString());
+      Assert.Equal(new[] { "fig", "kiwi" }, page.ToArray());
+    }
+
+    [Fact]
+    public void SkipAlone()
+    {
+      Assert.Equal(new[] { "fig", "kiwi" }, shop.Items.OrderBy(i => i.Id).Skip(3).Select(i => i.Name).ToArray());
+    }
+
+    [Fact]
+    public void TakeAlone()
+    {
+      Assert.Equal(2, shop.Items.Take(2).ToList().Count);
+    }
+
+    [Fact]
+    public void FilterOnCapturedVariable()
+    {
+      int least = 4;
+      Assert.Equal(new[] { "apple", "kiwi", "plum" }, shop.Items.Where(i => i.Count >= least).Select(i => i.Name).OrderBy(n => n).ToArray());
+    }
+
+    [Fact]
+    public void CastProjection()
+    {
+      IQueryable<double> halves = shop.Items.OrderBy(i => i.Id).Select(i => (double)i.Count / 2);
+      Assert.Contains("CAST(\"Extent1\".\"Count\" AS double)", halves.ToString());
+      Assert.Equal(new[] { 2.5, 1.5, 4, 0.5, 2 }, halves.ToArray());
+    }
+
+    [Fact]
+    public void Count()
+    {
+      Assert.Equal(5, shop.Items.Count());
+    }
+
+    [Fact]
+    public void ApplyIsRejected()
+    {
+      Exception error = Record.Exception(() => shop.Items.SelectMany(i => shop.Items.Where(j => j.Id > i.Id).Take(1)).ToList());
+      Assert.IsType<NotSupportedException>(error.GetBaseException());
+    }
+  }
+}
