@@ -63,6 +63,10 @@ namespace Example
         Console.WriteLine("Count >= 4: " + string.Join(", ", shop.Items.Where(i => i.Count >= least).Select(i => i.Name)));
         Console.WriteLine("Halves: " + string.Join(", ", shop.Items.Select(i => (double)i.Count / 2)));
         Console.WriteLine("Count: " + shop.Items.Count());
+        Console.WriteLine("Functions: " + string.Join(", ", shop.Items.OrderBy(i => i.Id).Take(2)
+          .Select(i => i.Name.ToUpper() + "/" + DbFunctions.Left(i.Name, 2) + "/" + DbFunctions.Right(i.Name, 2) + "/" + i.Name.Substring(1, 2))));
+        Console.WriteLine("Dates: " + string.Join(", ", shop.Items.Select(i => DbFunctions.TruncateTime(DateTime.Now).Value.Year + DbFunctions.DiffHours(DateTime.UtcNow, DateTime.UtcNow)).Distinct()));
+        Console.WriteLine("LongCount: " + shop.Items.LongCount(i => i.Count > 3));
         try
         {
           shop.Items.SelectMany(i => shop.Items.Where(j => j.Id > i.Id).Take(1)).ToList();

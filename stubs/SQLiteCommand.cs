@@ -34,9 +34,6 @@ namespace Devart.Data.SQLite
         SQLiteParameter copy = new SQLiteParameter();
         copy.ParameterName = parameter.ParameterName;
         copy.DbType = parameter.DbType;
-        copy.Direction = parameter.Direction;
-        copy.IsNullable = parameter.IsNullable;
-        copy.Size = parameter.Size;
         copy.Value = parameter.Value;
         clone.Parameters.Add(copy);
       }

@@ -46,6 +46,12 @@ namespace Devart.Common.Entity
       return WriteCall(e.Name, false, e.Arguments);
     }
 
+    public bool IsPredicate(DbExpression e)
+    {
+      FunctionCall call = e as FunctionCall;
+      return call != null && PredicateMap.ContainsKey(call.Name);
+    }
+
     public SqlFragment TranslateAggregate(ProjectionItem aggregate)
     {
       string name;

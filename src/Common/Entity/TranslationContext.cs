@@ -428,8 +428,15 @@ namespace Devart.Common.Entity
       return new SqlStringBuilder().Append("@" + e.ParameterName);
     }
 
+    /// <summary>
+    /// EF6 compares a Boolean store function with true; a predicate such as MATCH stands alone, so
+    /// the comparison is dropped.
+    /// </summary>
     public override SqlFragment VisitComposite(CompositeExpression e)
     {
+      ConstantLiteral right = e.Expressions[e.Expressions.Count - 1] as ConstantLiteral;
+      if (e.ExpressionKind == DbExpressionKind.Equals && functionTranslator.IsPredicate(e.Expressions[0]) && right != null && true.Equals(right.Value))
+        return Translate(e.Expressions[0]);
       string op;
       switch (e.ExpressionKind)
       {

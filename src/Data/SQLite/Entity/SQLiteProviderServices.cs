@@ -63,11 +63,17 @@ namespace Devart.Data.SQLite.Entity
       {
         SQLiteParameter storeParameter = new SQLiteParameter();
         storeParameter.ParameterName = parameter.Key;
+        storeParameter.DbType = GetDbType(AdaptedCommandTree.GetTypeKind(parameter.Value));
         storeCommand.Parameters.Add(storeParameter);
       }
       List<ITypeDescriptor> resultTypes = ((SingleElementListExpression)((ProjectExpression)tree.GetQuery()).Projection).Items
         .Select(item => DbExpressionTypeResolver.GetExpressionType(item.Expression)).ToList();
       return CreateCommandDefinition(new SQLiteCommand(storeCommand, new EntityCommandInfo(), resultTypes, 0, null, this));
+    }
+
+    internal static DbType GetDbType(Kind typeKind)
+    {
+      return typeKind == Kind.Default ? DbType.Object : (DbType)System.Enum.Parse(typeof(DbType), typeKind.ToString());
     }
   }
 
