@@ -67,6 +67,12 @@ namespace Example
           .Select(i => i.Name.ToUpper() + "/" + DbFunctions.Left(i.Name, 2) + "/" + DbFunctions.Right(i.Name, 2) + "/" + i.Name.Substring(1, 2))));
         Console.WriteLine("Dates: " + string.Join(", ", shop.Items.Select(i => DbFunctions.TruncateTime(DateTime.Now).Value.Year + DbFunctions.DiffHours(DateTime.UtcNow, DateTime.UtcNow)).Distinct()));
         Console.WriteLine("LongCount: " + shop.Items.LongCount(i => i.Count > 3));
+        Item melon = shop.Items.Add(new Item { Name = "melon", Count = 2 });
+        shop.SaveChanges();
+        melon.Count = 6;
+        shop.Items.Remove(shop.Items.Single(i => i.Name == "fig"));
+        shop.SaveChanges();
+        Console.WriteLine("SaveChanges: melon got key " + melon.Id + "; rows now " + string.Join(", ", shop.Items.AsNoTracking().Select(i => i.Name + "=" + i.Count)));
         try
         {
           shop.Items.SelectMany(i => shop.Items.Where(j => j.Id > i.Id).Take(1)).ToList();

@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Common;
 using System.Data.Entity;
 using System.IO;
@@ -24,6 +26,21 @@ namespace BackEnd.Tests
     public DateTime Made { get; set; }
   }
 
+  public class Ticket
+  {
+    public int Id { get; set; }
+  }
+
+  [Table("Stamps")]
+  public class Stamped
+  {
+    public int Id { get; set; }
+    [ConcurrencyCheck]
+    public string Name { get; set; }
+    [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
+    public int Stamp { get; set; }
+  }
+
   public class Shop : DbContext
   {
     static Shop()
@@ -37,6 +54,10 @@ namespace BackEnd.Tests
     }
 
     public DbSet<Item> Items { get; set; }
+
+    public DbSet<Ticket> Tickets { get; set; }
+
+    public DbSet<Stamped> Stamps { get; set; }
   }
 
   public static class TestDatabase

@@ -98,22 +98,24 @@ namespace Devart.Common.Entity
     /// </summary>
     protected void WriteConstant(SqlStringBuilder builder, object value)
     {
+      builder.Append(value is SqlFragment ? value : FormatLiteral(value));
+    }
+
+    internal static string FormatLiteral(object value)
+    {
       if (value == null)
-        builder.Append("NULL");
-      else if (value is SqlFragment)
-        builder.Append(value);
-      else if (value is string)
-        builder.Append("'" + ((string)value).Replace("'", "''") + "'");
-      else if (value is bool)
-        builder.Append((bool)value ? "1" : "0");
-      else if (value is DateTime)
-        builder.Append("'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture) + "'");
-      else if (value is Guid)
-        builder.Append("X'" + Convert.ToHexString(((Guid)value).ToByteArray()) + "'");
-      else if (value is byte[])
-        builder.Append("X'" + Convert.ToHexString((byte[])value) + "'");
-      else
-        builder.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
+        return "NULL";
+      if (value is string)
+        return "'" + ((string)value).Replace("'", "''") + "'";
+      if (value is bool)
+        return (bool)value ? "1" : "0";
+      if (value is DateTime)
+        return "'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture) + "'";
+      if (value is Guid)
+        return "X'" + Convert.ToHexString(((Guid)value).ToByteArray()) + "'";
+      if (value is byte[])
+        return "X'" + Convert.ToHexString((byte[])value) + "'";
+      return Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
     protected bool IsCompatible(SqlSelectStatement statement, DbExpressionKind kind)

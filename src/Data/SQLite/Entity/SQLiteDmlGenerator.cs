@@ -17,7 +17,7 @@ namespace Devart.Data.SQLite.Entity
     {
     }
 
-    internal override string QuoteIdentifier(string name) => SQLiteNaming.QuoteIdentifier(name);
+    internal override string QuoteIdentifier(string name) => SQLiteQuoting.Quote(name);
 
     /// <summary>
     /// Every statement ends with the returning select; SQLite has no separate returning form here.

@@ -58,22 +58,29 @@ namespace Devart.Data.SQLite.Entity
     {
       AdaptedCommandTree tree = (AdaptedCommandTree)new DbCommandTreeAdapter(new CommandTreeSource(commandTree)).GetCommandTree();
       Devart.Data.SQLite.SQLiteCommand storeCommand = new Devart.Data.SQLite.SQLiteCommand();
-      storeCommand.CommandText = SQLiteSqlGenerator.GetInstance().Generate(tree.GetQuery());
+      Devart.Common.Entity.DbExpression results = tree.GetQuery();
+      SQLiteDmlGenerator dmlGenerator = null;
+      if (results != null)
+      {
+        storeCommand.CommandText = SQLiteSqlGenerator.GetInstance().Generate(results);
+        results = ((ProjectExpression)results).Projection;
+      }
+      else
+      {
+        dmlGenerator = new SQLiteDmlGenerator(this);
+        storeCommand.CommandText = dmlGenerator.Generate(tree.GetModificationTree(), storeCommand);
+        results = tree.GetModificationTree().Returning();
+      }
       foreach (KeyValuePair<string, TypeUsage> parameter in commandTree.Parameters)
       {
         SQLiteParameter storeParameter = new SQLiteParameter();
         storeParameter.ParameterName = parameter.Key;
-        storeParameter.DbType = GetDbType(AdaptedCommandTree.GetTypeKind(parameter.Value));
+        storeParameter.DbType = DmlGeneratorBase.GetDbType(AdaptedCommandTree.GetTypeKind(parameter.Value));
         storeCommand.Parameters.Add(storeParameter);
       }
-      List<ITypeDescriptor> resultTypes = ((SingleElementListExpression)((ProjectExpression)tree.GetQuery()).Projection).Items
+      List<ITypeDescriptor> resultTypes = results == null ? null : ((SingleElementListExpression)results).Items
         .Select(item => DbExpressionTypeResolver.GetExpressionType(item.Expression)).ToList();
-      return CreateCommandDefinition(new SQLiteCommand(storeCommand, new EntityCommandInfo(), resultTypes, 0, null, this));
-    }
-
-    internal static DbType GetDbType(Kind typeKind)
-    {
-      return typeKind == Kind.Default ? DbType.Object : (DbType)System.Enum.Parse(typeof(DbType), typeKind.ToString());
+      return CreateCommandDefinition(new SQLiteCommand(storeCommand, new EntityCommandInfo(), resultTypes, 0, dmlGenerator, this));
     }
   }
 

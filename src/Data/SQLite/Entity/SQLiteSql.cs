@@ -1,3 +1,4 @@
+using System.Text;
 using Devart.Common.Entity;
 
 namespace Devart.Data.SQLite.Entity
@@ -86,6 +87,14 @@ namespace Devart.Data.SQLite.Entity
     public override string QuoteIdentifier(string name)
     {
       return SQLiteQuoting.Quote(name);
+    }
+  }
+
+  internal class SQLiteDmlStatementContext : DmlStatementContext
+  {
+    public SQLiteDmlStatementContext(StringBuilder builder, ModificationCommandTree tree, bool useParameters, SQLiteProviderContext context)
+      : base(builder, tree, useParameters)
+    {
     }
   }
 
