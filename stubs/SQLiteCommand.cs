@@ -1,4 +1,4 @@
-// Stand-in for the ADO.NET provider's command, parameter and batch helper, over Microsoft.Data.Sqlite.
+// Stand-in for the ADO.NET provider's command, parameter, batch helper and data table, over Microsoft.Data.Sqlite.
 using System;
 using System.Data;
 using Microsoft.Data.Sqlite;
@@ -55,5 +55,19 @@ namespace Devart.Data.SQLite
       if (connection.State != ConnectionState.Open)
         connection.Open();
     }
+  }
+}
+
+namespace Devart.Common
+{
+  public class DbDataTable : System.Data.DataTable
+  {
+  }
+}
+
+namespace Devart.Data.SQLite
+{
+  public class SQLiteDataTable : Devart.Common.DbDataTable
+  {
   }
 }

@@ -10,7 +10,18 @@ namespace Devart.Common.Entity
     Option,
     InsertData,
     UpdateData,
-    DeleteData
+    DeleteData,
+    CreateTable,
+    AddColumn,
+    AlterColumn,
+    RenameColumn,
+    DropColumn,
+    MoveTable,
+    AddConstraint,
+    AddKey,
+    CreateIndex,
+    RenameIndex,
+    Script
   }
 
   internal interface ISchemaNamed
@@ -41,6 +52,28 @@ namespace Devart.Common.Entity
     void Visit(DbUpdateDataAction action);
 
     void Visit(DbDeleteDataAction action);
+
+    void GenerateCreateTable(DbCreateTableAction action);
+
+    void GenerateAddColumn(DbAddColumnAction action);
+
+    void GenerateAlterColumn(DbAlterColumnAction action);
+
+    void GenerateRenameColumn(DbRenameColumnAction action);
+
+    void GenerateDropColumn(DbDropColumnAction action);
+
+    void GenerateMoveTable(DbMoveTableAction action);
+
+    void GenerateAddConstraint(DbAddConstraintAction action);
+
+    void GenerateAddKey(DbAddKeyAction action);
+
+    void Visit(DbCreateIndexAction action);
+
+    void Visit(DbRenameIndexAction action);
+
+    void Visit(DbScriptAction action);
   }
 
   internal abstract class ActionBase
@@ -56,6 +89,8 @@ namespace Devart.Common.Entity
     {
       get { return kind; }
     }
+
+    public string TableName { get; set; }
 
     public abstract void AcceptVisitor(IActionVisitor visitor);
   }

@@ -8,6 +8,11 @@ namespace Devart.Common.Entity
   /// </summary>
   public abstract class EntityProviderContext : DbProviderServices
   {
+    internal abstract DataTypesProvider GetDataTypes();
+
+    internal abstract DmlGeneratorBase CreateDmlGenerator();
+
+    internal abstract EntityProviderContext WithManifestToken(string manifestToken);
   }
 
   /// <summary>

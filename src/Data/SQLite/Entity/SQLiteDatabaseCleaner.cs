@@ -7,6 +7,7 @@ using System.Text;
 using Devart.Common;
 using Devart.Common.Entity;
 using Devart.Data.SQLite.Entity.Configuration;
+using PrimitiveTypeKind = Devart.Common.Entity.PrimitiveTypeKind;
 
 namespace Devart.Data.SQLite.Entity
 {
@@ -73,7 +74,7 @@ namespace Devart.Data.SQLite.Entity
     /// Only string columns get a collation. Both the built-in collation and the custom collation
     /// name come from the provider configuration.
     /// </summary>
-    protected override void SetStringColumnCollation(ColumnDefinition2 column, EdmProperty member, PrimitiveTypeKind type)
+    protected override void SetStringColumnCollation(ColumnDefinition column, EdmProperty member, PrimitiveTypeKind type)
     {
       if (type == PrimitiveTypeKind.String)
       {
@@ -101,7 +102,7 @@ namespace Devart.Data.SQLite.Entity
     {
       List<EntitySet> entitySetList = GetEntitySetList();
       bool deleteAll = entitySetList.Count == 0;
-      if (deleteAll && SqlSyntax.Instance.DatabaseScript.DeleteDatabaseBehaviour != DeleteDatabaseBehaviour.AllSchemaObjects)
+      if (deleteAll && SQLiteEntityProviderConfig.Instance.DatabaseScript.DeleteDatabaseBehaviour != DeleteDatabaseBehaviour.AllSchemaObjects)
         return true;
       string sql = GetObjectCountQuery(entitySetList, deleteAll);
       return Convert.ToInt32(ExecuteScalar(sql)) > 0;
@@ -178,7 +179,7 @@ namespace Devart.Data.SQLite.Entity
       foreach (string tableName in tablesToDrop)
       {
         DbTableAction action = GetActionFactory().CreateDropTableAction();
-        action.SetTableName(QuoteSchemaName(tableName));
+        action.TableName = QuoteSchemaName(tableName);
         Model.Add(action);
       }
     }

@@ -76,7 +76,7 @@ namespace Devart.Data.SQLite.Entity
       return "DROP ";
     }
 
-    protected override void GenerateColumnDefinition(ColumnDefinition2 column)
+    protected override void GenerateColumnDefinition(ColumnDefinition column)
     {
       base.WriteColumnDefinition(column);
       SQLiteColumnCollation sqliteColumn = (SQLiteColumnCollation)column;
@@ -122,7 +122,7 @@ namespace Devart.Data.SQLite.Entity
     private void GenerateCreateVirtualTable(SQLiteVirtualTable table)
     {
       Writer.Append("CREATE VIRTUAL TABLE ");
-      Writer.Append(table.Name);
+      Writer.Append(table.TableName());
       Writer.Append(" USING ");
 
       SQLiteTableType tableType = table.GetTableType();
@@ -140,11 +140,11 @@ namespace Devart.Data.SQLite.Entity
 
       // Commas are written between names only, so for columns a and b the list is "(a, b".
       Writer.Append("(");
-      for (int i = 0; i < table.Columns.Count; i++)
+      for (int i = 0; i < table.ColumnDefinitions().Count; i++)
       {
-        ColumnDefinition2 column = table.Columns[i];
+        ColumnDefinition column = table.ColumnDefinitions()[i];
         Writer.Append(column.Name);
-        if (i < table.Columns.Count - 1)
+        if (i < table.ColumnDefinitions().Count - 1)
           Writer.Append(", ");
       }
 

@@ -9,6 +9,8 @@ using System.Data.Entity.Core.Metadata.Edm;
 using System.Linq;
 using System.Xml;
 using Devart.Common.Entity;
+using Devart.Data.SQLite.Entity.Migrations;
+using System.Data.Entity.Infrastructure.DependencyResolution;
 using Kind = Devart.Common.Entity.PrimitiveTypeKind;
 using PrimitiveTypeKind = System.Data.Entity.Core.Metadata.Edm.PrimitiveTypeKind;
 
@@ -28,9 +30,63 @@ namespace Devart.Data.SQLite.Entity
 
     public static readonly SQLiteProviderServices Instance = new SQLiteProviderServices();
 
+    private string manifestToken;
+
     private SQLiteProviderServices()
     {
       Registry.Instance.Register("SQLite", this);
+      AddDependencyResolver(new SingletonDependencyResolver<System.Func<System.Data.Entity.Migrations.Sql.MigrationSqlGenerator>>(
+        () => new SqliteMigrationBuilder(System.DateTime.Now) { ProviderServices = this }, ProviderInvariantName));
+    }
+
+    private SQLiteProviderServices(string manifestToken)
+    {
+      this.manifestToken = manifestToken;
+    }
+
+    internal System.Version ServerVersion
+    {
+      get { return System.Version.Parse(manifestToken); }
+    }
+
+    internal bool SupportsColumnRename
+    {
+      get { return ServerVersion >= new System.Version(3, 25); }
+    }
+
+    internal bool SupportsColumnDrop
+    {
+      get { return ServerVersion >= new System.Version(3, 35); }
+    }
+
+    protected override void DbCreateDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
+    {
+      new SQLiteDatabaseCleaner(storeItemCollection, connection, commandTimeout, new ProviderSettings()).CreateDatabase();
+    }
+
+    protected override bool DbDatabaseExists(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
+    {
+      return new SQLiteDatabaseCleaner(storeItemCollection, connection, commandTimeout, new ProviderSettings()).DatabaseExists();
+    }
+
+    protected override void DbDeleteDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
+    {
+      new SQLiteDatabaseCleaner(storeItemCollection, connection, commandTimeout, new ProviderSettings()).DeleteDatabase();
+    }
+
+    internal override DataTypesProvider GetDataTypes()
+    {
+      return SQLiteDataTypes.Instance;
+    }
+
+    internal override DmlGeneratorBase CreateDmlGenerator()
+    {
+      return new SQLiteDmlGenerator(this);
+    }
+
+    internal override EntityProviderContext WithManifestToken(string manifestToken)
+    {
+      return new SQLiteProviderServices(manifestToken);
     }
 
     protected override string GetDbProviderManifestToken(DbConnection connection)

@@ -114,5 +114,15 @@ namespace Devart.Data.SQLite.Entity
     {
       return "\"" + name.Replace("\"", "\"\"") + "\"";
     }
+
+    /// <summary>
+    /// The last part of a name such as dbo.Items or "dbo"."Items", without its quotes: SQLite has
+    /// no schemas.
+    /// </summary>
+    public static string UnquoteCompositeName(string name)
+    {
+      string last = name.EndsWith("\"") ? name.Substring(name.LastIndexOf("\".\"") + 2) : name.Substring(name.LastIndexOf('.') + 1);
+      return last.Trim('"').Replace("\"\"", "\"");
+    }
   }
 }

@@ -16,14 +16,13 @@ namespace Devart.Data.SQLite.Entity.Migrations
 
     protected override MigrationSqlGenerator BuildStatement(MigrationOperation node)
     {
-      return new SQLiteMigrationSqlGenerator((SQLiteProviderServices)(object)node);
+      return new SQLiteMigrationSqlGenerator((SQLiteProviderServices)GetProviderServices());
     }
 
     protected override SqlScript BuildTableStatement(MigrationOperation node)
     {
-      // Passes the case-sensitivity, command-timeout, native auto-increment and query-history
-      // settings from the base builder into the generator.
-      return new SQLiteColumnCollation((SQLiteProviderServices)(object)node, CaseSensitive(), CommandTimeout(), NativeAutoIncrement(), SupportsQueryHistory());
+      // Builds the generator with the builder's services; no builder setting is read by a generator.
+      return new SQLiteMigrationSqlGenerator((SQLiteProviderServices)GetProviderServices());
     }
   }
 }
