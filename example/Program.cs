@@ -82,6 +82,17 @@ namespace Example
           Console.WriteLine("APPLY: " + e.GetBaseException().GetType().Name + ": " + e.GetBaseException().Message);
         }
       }
+      string created = Path.Combine(Path.GetTempPath(), "backend-example-created.db");
+      File.Delete(created);
+      using (Shop shop = new Shop(new SQLiteConnection("Data Source=" + created)))
+      {
+        Console.WriteLine("Exists on an empty file: " + shop.Database.Exists());
+        shop.Database.Create();
+        Console.WriteLine("Create (through Code-First Migrations): " + string.Join("; ", shop.Database.SqlQuery<string>("SELECT sql FROM sqlite_master WHERE type = 'table'")));
+        Console.WriteLine("Exists after Create: " + shop.Database.Exists());
+        shop.Database.Delete();
+        Console.WriteLine("Exists after Delete: " + shop.Database.Exists());
+      }
     }
   }
 }

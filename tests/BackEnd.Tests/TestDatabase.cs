@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Common;
 using System.Data.Entity;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Devart.Data.SQLite;
 using Devart.Data.SQLite.Entity;
 
@@ -11,6 +12,12 @@ namespace BackEnd.Tests
 {
   public class TestConfiguration : DbConfiguration
   {
+    [ModuleInitializer]
+    internal static void Register()
+    {
+      SetConfiguration(new TestConfiguration());
+    }
+
     public TestConfiguration()
     {
       SetProviderFactory(SQLiteProviderServices.ProviderInvariantName, SQLiteProviderFactory.Instance);

@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Linq;
+using Devart.Data.SQLite;
+using Devart.Data.SQLite.Entity;
+using Devart.Data.SQLite.Entity.Configuration;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+  public class Member
+  {
+    public int Id { get; set; }
+    public string Name { get; set; }
+  }
+
+  public class Seat
+  {
+    [Key, Column(Order = 0)]
+    public int Row { get; set; }
+    [Key, Column(Order = 1)]
+    public int Number { get; set; }
+  }
+
+  public class Club : DbContext
+  {
+    static Club()
+    {
+      Database.SetInitializer<Club>(null);
+    }
+
+    public Club(string path)
+      : base(new SQLiteConnection("Data Source=" + path), true)
+    {
+    }
+
+    public DbSet<Member> Members { get; set; }
+
+    public DbSet<Seat> Seats { get; set; }
+  }
+
+  public class Gym : Club
+  {
+    static Gym()
+    {
+      Database.SetInitializer(new CreateDatabaseIfNotExists<Gym>());
+    }
+
+    public Gym(string path)
+      : base(path)
+    {
+    }
+  }
+
+  public class DatabaseTests
+  {
+    private static List<string> Tables(string path)
+    {
+      return new Club(path).Database.SqlQuery<string>("SELECT sql FROM sqlite_master WHERE type = 'table' ORDER BY name").ToList();
+    }
+
+    [Fact]
+    public void ExistsIsFalseOnEmptyFile()
+    {
+      Assert.False(new Club(TestDatabase.Create("")).Database.Exists());
+    }
+
+    [Fact]
+    public void CreateMakesKeysAndCollation()
+    {
+      string path = TestDatabase.Create("");
+      SQLiteEntityProviderConfig.Instance.DatabaseScript.Column.StringColumnCollation = SQLiteCollationSequence.Nocase;
+      try
+      {
+        ((IObjectContextAdapter)new Club(path)).ObjectContext.CreateDatabase();
+      }
+      finally
+      {
+        SQLiteEntityProviderConfig.Instance.DatabaseScript.Column.StringColumnCollation = SQLiteCollationSequence.None;
+      }
+      List<string> tables = Tables(path);
+      Assert.Contains("\"Id\" INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, \"Name\" text COLLATE NOCASE", tables[0]);
+      Assert.Contains("PRIMARY KEY (\"Row\", \"Number\")", tables[1]);
+      Club club = new Club(path);
+      club.Members.Add(new Member { Name = "Ann" });
+      club.SaveChanges();
+      Assert.Equal(1, club.Members.Count(m => m.Name == "ANN"));
+      Assert.True(new Club(path).Database.Exists());
+    }
+
+    [Fact]
+    public void DeleteDropsEveryTable()
+    {
+      string path = TestDatabase.Create("CREATE TABLE Stray (Id int); CREATE TABLE Members (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name text);"
+        + "INSERT INTO Members (Name) VALUES ('Ann');");
+      new Club(path).Database.Delete();
+      Assert.Equal(new[] { "CREATE TABLE sqlite_sequence(name,seq)" }, Tables(path));
+    }
+
+    [Fact]
+    public void CreateDatabaseIfNotExistsOnFirstUse()
+    {
+      string path = TestDatabase.Create("");
+      Gym gym = new Gym(path);
+      gym.Seats.Add(new Seat { Row = 1, Number = 2 });
+      gym.SaveChanges();
+      Assert.Equal(2, new Gym(path).Seats.Single().Number);
+    }
+  }
+}
