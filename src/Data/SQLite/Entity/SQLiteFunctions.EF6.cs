@@ -170,7 +170,7 @@ namespace Devart.Data.SQLite.Entity
 
     /// <summary>
     /// Emits strftime('%&lt;part&gt;', &lt;arg&gt;). For example, part "Y" on '2020-03-05' gives
-    /// the text '2020', and part "m" gives '03'. The result is text, not an integer.
+    /// the text '2020', and part "m" gives '03'; the text times 1 makes the result a number.
     /// </summary>
     private static SqlFragment TryTranslateDatePart(string partName, TranslationContext sqlgen, DbExpression arg)
     {
