@@ -50,6 +50,18 @@ namespace BackEnd.Tests
     }
 
     [Fact]
+    public void JoinsAndGroups()
+    {
+      Shop lined = new Shop(TestDatabase.Create(TestDatabase.Items
+        + "CREATE TABLE Lines (Id INTEGER PRIMARY KEY AUTOINCREMENT, ItemId int32, Qty int32); INSERT INTO Lines (ItemId, Qty) VALUES (1, 2), (1, 3), (3, 7);"));
+      Assert.Equal(new[] { "apple" }, lined.Lines.Join(lined.Items, l => l.ItemId, i => i.Id, (l, i) => new { l, i })
+        .OrderBy(x => x.l.Id).Skip(1).Take(1).Select(x => x.i.Name).ToArray());
+      int?[] leftJoined = (from i in lined.Items join l in lined.Lines on i.Id equals l.ItemId into ls from l in ls.DefaultIfEmpty() select (int?)l.Qty).ToArray();
+      Assert.Equal(new int?[] { null, null, null, 2, 3, 7 }, leftJoined.OrderBy(q => q));
+      Assert.Equal(new[] { 5, 7 }, lined.Lines.GroupBy(l => l.ItemId).OrderBy(g => g.Key).Select(g => g.Sum(l => l.Qty)).ToArray());
+    }
+
+    [Fact]
     public void ApplyIsRejected()
     {
       Exception error = Record.Exception(() => shop.Items.SelectMany(i => shop.Items.Where(j => j.Id > i.Id).Take(1)).ToList());

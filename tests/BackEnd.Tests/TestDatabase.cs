@@ -33,6 +33,14 @@ namespace BackEnd.Tests
     public DateTime Made { get; set; }
   }
 
+  public class Line
+  {
+    public int Id { get; set; }
+    public int ItemId { get; set; }
+    public virtual Item Item { get; set; }
+    public int Qty { get; set; }
+  }
+
   public class Ticket
   {
     public int Id { get; set; }
@@ -61,6 +69,8 @@ namespace BackEnd.Tests
     }
 
     public DbSet<Item> Items { get; set; }
+
+    public DbSet<Line> Lines { get; set; }
 
     public DbSet<Ticket> Tickets { get; set; }
 
