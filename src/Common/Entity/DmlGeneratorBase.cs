@@ -9,9 +9,9 @@ using System.Text;
 namespace Devart.Common.Entity
 {
   /// <summary>
-  /// One statement's state: the text, whether values go in as parameters (for commands) or as
-  /// literals (for script text), the command that takes the parameters, and the SQL of each value
-  /// written for a column, which the returning select matches the row by.
+  /// One statement's state: whether values go in as parameters (for commands) or as literals (for
+  /// script text), the command that takes the parameters, and the SQL of each value written for a
+  /// column, which the returning select matches the row by.
   /// </summary>
   internal class DmlStatementContext
   {
@@ -19,14 +19,8 @@ namespace Devart.Common.Entity
 
     public DmlStatementContext(StringBuilder builder, ModificationCommandTree tree, bool useParameters)
     {
-      Builder = builder;
-      Tree = tree;
       UseParameters = useParameters;
     }
-
-    public StringBuilder Builder { get; private set; }
-
-    public ModificationCommandTree Tree { get; private set; }
 
     public bool UseParameters { get; private set; }
 

@@ -17,12 +17,10 @@ namespace Devart.Common.Entity.Migrations
   /// </summary>
   internal abstract class MigrationBuilderBase : System.Data.Entity.Migrations.Sql.MigrationSqlGenerator
   {
-    private DateTime now;
     private EntityProviderContext services;
 
     protected MigrationBuilderBase(DateTime now)
     {
-      this.now = now;
     }
 
     internal EntityProviderContext ProviderServices { get; set; }
