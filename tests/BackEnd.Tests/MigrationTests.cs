@@ -62,6 +62,15 @@ namespace BackEnd.Tests
       DropColumn("dbo.Items", "Old");
       CreateTable("dbo.Docs", c => new { Body = c.String() }, new { TableType = "Fts4", Tokenizer = "Porter" });
     }
+
+    public override void Down()
+    {
+      DropForeignKey("dbo.Orders", "ItemId", "dbo.Items");
+      DropIndex("dbo.Orders", new[] { "ItemId" });
+      DropTable("dbo.Orders");
+      DropTable("dbo.Items");
+      DropTable("dbo.Docs");
+    }
   }
 
   public class DropShop : SQLiteMigration
@@ -72,6 +81,15 @@ namespace BackEnd.Tests
     {
       DropIndex("dbo.Orders", "IX_ItemId", new { IfExists = true });
       DropTable("dbo.Orders");
+      AddColumn("dbo.Items", "Stock", c => c.Int());
+    }
+
+    public override void Down()
+    {
+      DropColumn("dbo.Items", "Stock");
+      CreateTable("dbo.Orders", c => new { Id = c.Int(nullable: false, identity: true), ItemId = c.Int(nullable: false), Remark = c.String() })
+        .PrimaryKey(t => t.Id).Index(t => t.ItemId);
+      AddForeignKey("dbo.Orders", "ItemId", "dbo.Items", "Id", cascadeDelete: true);
     }
   }
 
@@ -122,6 +140,25 @@ namespace BackEnd.Tests
       migrator.Update();
       Assert.Equal(new[] { "202001010000001_CreateShop", "202001010000002_DropShop" }, migrator.GetDatabaseMigrations().OrderBy(id => id));
       Assert.Empty(Query(path, "SELECT name FROM sqlite_master WHERE name IN ('Orders', 'IX_ItemId')"));
+    }
+
+    [Fact]
+    public void MigratorMigratesDown()
+    {
+      string path = TestDatabase.Create("");
+      DbMigrator migrator = new DbMigrator(new ShopMigrations(path));
+      migrator.Update();
+      Assert.Contains("\"Stock\" int", Query(path, "SELECT sql FROM sqlite_master WHERE name = 'Items'")[0]);
+      migrator.Update("CreateShop");
+      Assert.DoesNotContain("Stock", Query(path, "SELECT sql FROM sqlite_master WHERE name = 'Items'")[0]);
+      Assert.Contains("FOREIGN KEY (\"ItemId\")", Query(path, "SELECT sql FROM sqlite_master WHERE name = 'Orders'")[0]);
+      Assert.Equal(new[] { "202001010000001_CreateShop" }, migrator.GetDatabaseMigrations());
+      migrator.Update("0");
+      Assert.Empty(Query(path, "SELECT name FROM sqlite_master WHERE name IN ('Items', 'Orders', 'Docs')"));
+      Assert.Empty(migrator.GetDatabaseMigrations());
+      migrator.Update();
+      Assert.Equal(new[] { "Docs", "Items" }, Query(path, "SELECT name FROM sqlite_master WHERE name IN ('Items', 'Orders', 'Docs') ORDER BY name"));
+      Assert.Equal(2, migrator.GetDatabaseMigrations().Count());
     }
 
     public static IEnumerable<object[]> Rejected()

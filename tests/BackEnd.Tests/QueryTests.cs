@@ -62,6 +62,17 @@ namespace BackEnd.Tests
     }
 
     [Fact]
+    public void AnyAllContainsAtTop()
+    {
+      Assert.True(shop.Items.Any(i => i.Count > 7));
+      Assert.False(shop.Items.Any(i => i.Count > 8));
+      Assert.True(shop.Items.All(i => i.Count >= 1));
+      Assert.False(shop.Items.All(i => i.Count > 1));
+      Assert.True(shop.Items.Select(i => i.Name).Contains("kiwi"));
+      Assert.False(shop.Items.Select(i => i.Name).Contains("lime"));
+    }
+
+    [Fact]
     public void ApplyIsRejected()
     {
       Exception error = Record.Exception(() => shop.Items.SelectMany(i => shop.Items.Where(j => j.Id > i.Id).Take(1)).ToList());

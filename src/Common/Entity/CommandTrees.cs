@@ -216,10 +216,15 @@ namespace Devart.Common.Entity
           Ef.DbFunctionExpression function = (Ef.DbFunctionExpression)e;
           return new FunctionCall(function.Function.Name, Convert(function.Arguments), GetTypeKind(e.ResultType));
         case Ef.DbExpressionKind.NewInstance:
+          Ef.DbNewInstanceExpression newInstance = (Ef.DbNewInstanceExpression)e;
+          if (e.ResultType.EdmType is Edm.CollectionType && newInstance.Arguments.Count == 1)
+          {
+            DbExpression element = Convert(newInstance.Arguments[0]);
+            return element as SingleElementListExpression ?? new SingleElementListExpression(new List<ColumnReference> { new ColumnReference(element, "X") });
+          }
           Edm.RowType rowType = e.ResultType.EdmType as Edm.RowType;
           if (rowType == null)
             break;
-          Ef.DbNewInstanceExpression newInstance = (Ef.DbNewInstanceExpression)e;
           List<ColumnReference> items = new List<ColumnReference>();
           for (int i = 0; i < newInstance.Arguments.Count; i++)
             items.Add(new ColumnReference(Convert(newInstance.Arguments[i]), rowType.Properties[i].Name));

@@ -159,8 +159,7 @@ namespace Devart.Common.Entity
       if (select.IsEmpty)
         writer.Append("*");
       select.WriteSql(writer);
-      writer.Append(" FROM ");
-      from.WriteSql(writer);
+      WriteClause(writer, " FROM ", from);
       WriteClause(writer, " WHERE ", where);
       WriteClause(writer, " GROUP BY ", groupBy);
       WriteClause(writer, " ORDER BY ", orderBy);

@@ -296,6 +296,19 @@ namespace Devart.Common.Entity
       return CloseInput(result);
     }
 
+    /// <summary>
+    /// A row that stands as an input is a one-row select without FROM.
+    /// </summary>
+    public override SqlFragment VisitSingleElementList(SingleElementListExpression e)
+    {
+      SqlSelectStatement result = CreateFragment();
+      foreach (ColumnReference item in e.Items)
+      {
+        AppendSelectItem(result, Translate(item.Expression), item.VariableName);
+      }
+      return result;
+    }
+
     public override SqlFragment VisitSort(SortExpression e)
     {
       SqlSelectStatement result = OpenInput(e.Input, DbExpressionKind.Sort, false);

@@ -13,7 +13,8 @@ namespace Devart.Common.Entity.Migrations
   /// <summary>
   /// EF6's entry for Code-First Migrations: turns each operation into an action and has the
   /// generator that BuildStatement gives (BuildTableStatement for a new table) write it. A foreign
-  /// key of a table that the same migration creates is written inside its CREATE TABLE.
+  /// key of a table that the same migration creates is written inside its CREATE TABLE, and one of
+  /// a table that it drops goes with the table.
   /// </summary>
   internal abstract class MigrationBuilderBase : System.Data.Entity.Migrations.Sql.MigrationSqlGenerator
   {
@@ -39,8 +40,9 @@ namespace Devart.Common.Entity.Migrations
       services = ProviderServices.WithManifestToken(providerManifestToken);
       List<KeyValuePair<MigrationOperation, List<ActionBase>>> steps = new List<KeyValuePair<MigrationOperation, List<ActionBase>>>();
       Dictionary<string, DbCreateTableAction> created = new Dictionary<string, DbCreateTableAction>();
+      HashSet<string> dropped = new HashSet<string>(migrationOperations.OfType<DropTableOperation>().Select(operation => Name(operation.Name)));
       foreach (MigrationOperation operation in migrationOperations)
-        steps.Add(new KeyValuePair<MigrationOperation, List<ActionBase>>(operation, CreateActions(operation, created)));
+        steps.Add(new KeyValuePair<MigrationOperation, List<ActionBase>>(operation, CreateActions(operation, created, dropped)));
       List<MigrationStatement> statements = new List<MigrationStatement>();
       foreach (KeyValuePair<MigrationOperation, List<ActionBase>> step in steps)
       {
@@ -61,7 +63,7 @@ namespace Devart.Common.Entity.Migrations
       return action;
     }
 
-    private List<ActionBase> CreateActions(MigrationOperation operation, Dictionary<string, DbCreateTableAction> created)
+    private List<ActionBase> CreateActions(MigrationOperation operation, Dictionary<string, DbCreateTableAction> created, HashSet<string> dropped)
     {
       List<ActionBase> actions = new List<ActionBase>();
       if (operation is CreateTableOperation)
@@ -138,7 +140,10 @@ namespace Devart.Common.Entity.Migrations
       else if (operation is DropPrimaryKeyOperation)
         actions.Add(With(DbActionFactory.Instance.CreateDropKeyAction(), ((DropPrimaryKeyOperation)operation).Table));
       else if (operation is DropForeignKeyOperation)
-        actions.Add(With(DbActionFactory.Instance.CreateDropConstraintAction(), ((DropForeignKeyOperation)operation).DependentTable));
+      {
+        if (!dropped.Contains(Name(((DropForeignKeyOperation)operation).DependentTable)))
+          actions.Add(With(DbActionFactory.Instance.CreateDropConstraintAction(), ((DropForeignKeyOperation)operation).DependentTable));
+      }
       else if (operation is CreateIndexOperation)
       {
         CreateIndexOperation createIndex = (CreateIndexOperation)operation;
