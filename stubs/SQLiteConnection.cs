@@ -2,6 +2,7 @@
 // stand-in factory and which defines, when it opens, the SQL functions that the provider's query translator emits.
 using System;
 using System.Data.Common;
+using System.Linq;
 using Microsoft.Data.Sqlite;
 
 namespace Devart.Data.SQLite
@@ -36,6 +37,8 @@ namespace Devart.Data.SQLite
       CreateFunction("StartsWith", (string prefix, string value) => value == null || prefix == null ? (bool?)null : value.StartsWith(prefix, StringComparison.Ordinal));
       CreateFunction("EndsWith", (string suffix, string value) => value == null || suffix == null ? (bool?)null : value.EndsWith(suffix, StringComparison.Ordinal));
       CreateFunction("Contains", (string part, string value) => value == null || part == null ? (bool?)null : value.Contains(part, StringComparison.Ordinal));
+      CreateFunction("IndexOf", (string part, string value) => value == null || part == null ? (int?)null : value.IndexOf(part, StringComparison.Ordinal) + 1);
+      CreateFunction("Reverse", (string value) => value == null ? null : string.Concat(value.Reverse()));
       CreateFunction("ToLower", (string value) => value?.ToLowerInvariant());
       CreateFunction("ToUpper", (string value) => value?.ToUpperInvariant());
       CreateFunction("Truncate", (double? value, int? digits) => value == null || digits == null ? (double?)null : Math.Truncate(value.Value * Math.Pow(10, digits.Value)) / Math.Pow(10, digits.Value));

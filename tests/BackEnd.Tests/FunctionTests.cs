@@ -106,6 +106,17 @@ namespace BackEnd.Tests
     }
 
     [Fact]
+    public void LinqStringMethods()
+    {
+      string part = "i";
+      Assert.Equal(new[] { "pear", "plum" }, shop.Items.Where(i => i.Name.StartsWith("p")).Select(i => i.Name).OrderBy(n => n).ToArray());
+      Assert.Equal(new[] { "fig", "kiwi" }, shop.Items.Where(i => i.Name.Contains(part)).Select(i => i.Name).OrderBy(n => n).ToArray());
+      Assert.Equal(new[] { "apple" }, shop.Items.Where(i => "pineapple".Contains(i.Name)).Select(i => i.Name).ToArray());
+      Assert.Equal(new[] { "fig" }, shop.Items.Where(i => i.Name.EndsWith("ig") || i.Name.EndsWith("PLE")).Select(i => i.Name).ToArray());
+      Assert.Equal(new[] { 4, 1, -1, -1, -1 }, shop.Items.OrderBy(i => i.Id).Select(i => i.Name.IndexOf("e")).ToArray());
+    }
+
+    [Fact]
     public void Truncate()
     {
       var values = shop.Items.Where(i => i.Name == "apple")

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -33,6 +34,10 @@ namespace BackEnd.Tests
     {
       int least = 4;
       Assert.Equal(new[] { "apple", "kiwi", "plum" }, shop.Items.Where(i => i.Count >= least).Select(i => i.Name).OrderBy(n => n).ToArray());
+      List<int> ids = new List<int> { 2, 4 };
+      IQueryable<string> listed = shop.Items.Where(i => ids.Contains(i.Id)).Select(i => i.Name);
+      Assert.Contains(" IN (", listed.ToString());
+      Assert.Equal(new[] { "fig", "pear" }, listed.OrderBy(n => n).ToArray());
     }
 
     [Fact]

@@ -7,7 +7,7 @@ namespace BackEnd.Tests
 {
   public class SaveChangesTests
   {
-    private readonly string path = TestDatabase.Create("CREATE TABLE Items (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name text, Count int32, Made datetime);"
+    private readonly string path = TestDatabase.Create("CREATE TABLE Items (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name text, Count int32, Made datetime, Code guid);"
       + "CREATE TABLE Tickets (Id INTEGER PRIMARY KEY AUTOINCREMENT);"
       + "CREATE TABLE Stamps (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name text, Stamp int32 DEFAULT 7);");
 
@@ -15,11 +15,12 @@ namespace BackEnd.Tests
     public void InsertReadsGeneratedKeysBack()
     {
       Shop shop = new Shop(path);
-      Item apple = shop.Items.Add(new Item { Name = "apple", Count = 5, Made = new DateTime(2020, 3, 5) });
+      Item apple = shop.Items.Add(new Item { Name = "apple", Count = 5, Made = new DateTime(2020, 3, 5), Code = new Guid("11111111-2222-3333-4444-555555555555") });
       Item pear = shop.Items.Add(new Item { Name = "pear", Count = 3, Made = new DateTime(2021, 1, 1) });
       shop.SaveChanges();
       Assert.Equal(new[] { 1, 2 }, new[] { apple.Id, pear.Id });
       Assert.Equal("pear", new Shop(path).Items.Single(i => i.Id == 2).Name);
+      Assert.Equal("apple", new Shop(path).Items.Single(i => i.Code == new Guid("11111111-2222-3333-4444-555555555555")).Name);
     }
 
     [Fact]

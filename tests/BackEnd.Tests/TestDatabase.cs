@@ -31,6 +31,7 @@ namespace BackEnd.Tests
     public string Name { get; set; }
     public int Count { get; set; }
     public DateTime Made { get; set; }
+    public Guid? Code { get; set; }
   }
 
   public class Line
@@ -79,7 +80,7 @@ namespace BackEnd.Tests
 
   public static class TestDatabase
   {
-    public const string Items = "CREATE TABLE Items (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name text, Count int32, Made datetime);"
+    public const string Items = "CREATE TABLE Items (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name text, Count int32, Made datetime, Code guid);"
       + "INSERT INTO Items (Name, Count, Made) VALUES ('apple', 5, '2020-03-05 10:20:30'), ('pear', 3, '2021-12-31 23:59:58'),"
       + " ('plum', 8, '2019-01-02 00:00:00'), ('fig', 1, '2022-07-14 12:00:00'), ('kiwi', 4, '2020-02-29 06:30:00');";
 

@@ -112,7 +112,7 @@ namespace Devart.Common.Entity
       if (value is DateTime)
         return "'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture) + "'";
       if (value is Guid)
-        return "X'" + Convert.ToHexString(((Guid)value).ToByteArray()) + "'";
+        return "'" + ((Guid)value).ToString().ToUpperInvariant() + "'";
       if (value is byte[])
         return "X'" + Convert.ToHexString((byte[])value) + "'";
       return Convert.ToString(value, CultureInfo.InvariantCulture);

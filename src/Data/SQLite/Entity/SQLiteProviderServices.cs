@@ -177,6 +177,11 @@ namespace Devart.Data.SQLite.Entity
     {
     }
 
+    public override bool SupportsInExpression()
+    {
+      return true;
+    }
+
     protected override XmlReader GetDbInformation(string informationType)
     {
       throw new ProviderIncompatibleException(informationType);
