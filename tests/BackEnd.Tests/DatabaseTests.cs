@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
@@ -94,10 +95,17 @@ namespace BackEnd.Tests
     [Fact]
     public void DeleteDropsEveryTable()
     {
+      const string loans = "CREATE TABLE Authors (Id INTEGER PRIMARY KEY); CREATE TABLE Books (Id INTEGER PRIMARY KEY, AuthorId int NOT NULL REFERENCES Authors (Id) ON DELETE CASCADE);"
+        + "CREATE TABLE Loans (Id INTEGER PRIMARY KEY, BookId int REFERENCES Books (Id));";
       string path = TestDatabase.Create("CREATE TABLE Stray (Id int); CREATE TABLE Members (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name text);"
-        + "INSERT INTO Members (Name) VALUES ('Ann');");
-      new Club(path).Database.Delete();
+        + "INSERT INTO Members (Name) VALUES ('Ann');" + loans + "INSERT INTO Authors VALUES (1); INSERT INTO Books VALUES (1, 1); INSERT INTO Loans VALUES (1, 1);");
+      Club club = new Club(path);
+      club.Database.Connection.Open();
+      club.Database.Delete();
       Assert.Equal(new[] { "CREATE TABLE sqlite_sequence(name,seq)" }, Tables(path));
+      Assert.False(new Club(path).Database.Exists());
+      club.Database.ExecuteSqlCommand(loans);
+      Assert.ThrowsAny<DbException>(() => club.Database.ExecuteSqlCommand("INSERT INTO Loans (BookId) VALUES (9)"));
     }
 
     [Fact]

@@ -258,8 +258,18 @@ namespace Devart.Common.Entity
       List<string> statements = CreateMigrationGenerator().Generate(Model);
       Open(() =>
       {
-        foreach (string sql in statements)
-          CreateCommand(sql).ExecuteNonQuery();
+        CreateCommand("PRAGMA foreign_keys = OFF").ExecuteNonQuery();
+        try
+        {
+          foreach (string sql in statements)
+          {
+            CreateCommand(sql).ExecuteNonQuery();
+          }
+        }
+        finally
+        {
+          CreateCommand("PRAGMA foreign_keys = ON").ExecuteNonQuery();
+        }
         return true;
       });
     }
