@@ -115,7 +115,9 @@ namespace BackEnd.Tests
         command.CommandText = sql;
         using (System.Data.Common.DbDataReader reader = command.ExecuteReader())
           while (reader.Read())
+          {
             rows.Add(reader.GetString(0));
+          }
       }
       return rows;
     }

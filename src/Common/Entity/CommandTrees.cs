@@ -110,7 +110,9 @@ namespace Devart.Common.Entity
           Ef.DbScanExpression scanExpression = (Ef.DbScanExpression)e;
           ScanExpression scan = new ScanExpression(GetTableName(scanExpression.Target));
           foreach (Edm.EdmMember column in scanExpression.Target.ElementType.Members)
+          {
             scan.AddColumn(column.Name).PrimitiveTypeKind = GetTypeKind(column.TypeUsage);
+          }
           return scan;
         case Ef.DbExpressionKind.Filter:
           Ef.DbFilterExpression filter = (Ef.DbFilterExpression)e;
@@ -139,7 +141,9 @@ namespace Devart.Common.Entity
           List<ColumnReference> keys = new List<ColumnReference>();
           List<ProjectionItem> aggregates = new List<ProjectionItem>();
           for (int i = 0; i < groupBy.Keys.Count; i++)
+          {
             keys.Add(new ColumnReference(Convert(groupBy.Keys[i]), row.Properties[i].Name));
+          }
           for (int i = 0; i < groupBy.Aggregates.Count; i++)
           {
             Ef.DbFunctionAggregate aggregate = groupBy.Aggregates[i] as Ef.DbFunctionAggregate;
@@ -227,7 +231,9 @@ namespace Devart.Common.Entity
             break;
           List<ColumnReference> items = new List<ColumnReference>();
           for (int i = 0; i < newInstance.Arguments.Count; i++)
+          {
             items.Add(new ColumnReference(Convert(newInstance.Arguments[i]), rowType.Properties[i].Name));
+          }
           return new SingleElementListExpression(items);
       }
       throw new NotSupportedException(string.Format("The expression kind '{0}' is not supported by SQLite.", e.ExpressionKind));

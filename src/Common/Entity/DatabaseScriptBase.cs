@@ -184,7 +184,9 @@ namespace Devart.Common.Entity
       if (!table.PrimaryKeyColumns().Any())
       {
         foreach (ColumnDefinition column in KeyColumns(table, entitySet))
+        {
           column.IsIdentity = true;
+        }
       }
       tables[entitySet] = new DbCreateTableAction(table);
       Model.Add(tables[entitySet]);
@@ -198,7 +200,9 @@ namespace Devart.Common.Entity
     protected void AddPrimaryKey(TableDefinition table, EntitySet entitySet)
     {
       foreach (ColumnDefinition column in KeyColumns(table, entitySet))
+      {
         column.IsPrimaryKey = true;
+      }
     }
 
     private static IEnumerable<ColumnDefinition> KeyColumns(TableDefinition table, EntitySet entitySet)
@@ -209,7 +213,9 @@ namespace Devart.Common.Entity
     public void CreateDatabase()
     {
       foreach (EntitySet entitySet in GetEntitySetList())
+      {
         PrepareEntitySet(entitySet);
+      }
       foreach (AssociationSet associationSet in storeItemCollection.GetItems<EntityContainer>().SelectMany(container => container.BaseEntitySets.OfType<AssociationSet>()))
       {
         ReferentialConstraint constraint = associationSet.ElementType.Constraint;

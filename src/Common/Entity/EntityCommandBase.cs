@@ -185,7 +185,9 @@ namespace Devart.Common.Entity
     {
       int count = Math.Min(values.Length, FieldCount);
       for (int i = 0; i < count; i++)
+      {
         values[i] = GetValue(i);
+      }
       return count;
     }
 

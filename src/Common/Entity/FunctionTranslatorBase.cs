@@ -81,12 +81,24 @@ namespace Devart.Common.Entity
       string factor;
       switch (e.Name.Substring("Diff".Length))
       {
-        case "Hours": factor = "24"; break;
-        case "Minutes": factor = "1440"; break;
-        case "Seconds": factor = "86400"; break;
-        case "Milliseconds": factor = "86400000"; break;
-        case "Microseconds": factor = "86400000000"; break;
-        default: factor = "86400000000000"; break;
+        case "Hours":
+          factor = "24";
+          break;
+        case "Minutes":
+          factor = "1440";
+          break;
+        case "Seconds":
+          factor = "86400";
+          break;
+        case "Milliseconds":
+          factor = "86400000";
+          break;
+        case "Microseconds":
+          factor = "86400000000";
+          break;
+        default:
+          factor = "86400000000000";
+          break;
       }
       SqlStringBuilder builder = CreateSelect(context).Append("CAST(ROUND((julianday(");
       Command(e.Arguments[1], context, builder);

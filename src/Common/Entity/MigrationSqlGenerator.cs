@@ -40,7 +40,9 @@ namespace Devart.Common.Entity
     public List<string> Generate(IEnumerable<ActionBase> actions)
     {
       foreach (ActionBase action in actions)
+      {
         action.AcceptVisitor(this);
+      }
       return GetStatements();
     }
 

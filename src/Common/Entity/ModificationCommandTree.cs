@@ -87,9 +87,13 @@ namespace Devart.Common.Entity
       Ef.DbScanExpression target = (Ef.DbScanExpression)source.Target.Expression;
       modification.Table = (ScanExpression)Convert(target);
       foreach (Edm.EdmMember key in target.Target.ElementType.KeyMembers)
+      {
         modification.KeyColumns.Add(modification.Table.Columns().First(column => column.PropertyName == key.Name));
+      }
       foreach (Ef.DbSetClause clause in setClauses)
+      {
         modification.SetClauses.Add(new KeyValuePair<string, DbExpression>(((Ef.DbPropertyExpression)clause.Property).Property.Name, Convert(clause.Value)));
+      }
     }
 
     private DbExpression ConvertOrNull(Ef.DbExpression expression)

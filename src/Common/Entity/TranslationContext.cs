@@ -239,7 +239,9 @@ namespace Devart.Common.Entity
     {
       string result = name;
       for (int i = 1; !usedNames.Add(result); i++)
+      {
         result = name + i;
+      }
       return result;
     }
 
@@ -291,7 +293,9 @@ namespace Devart.Common.Entity
         throw new NotSupportedException("A projection must be a row.");
       SqlSelectStatement result = OpenInput(e.Input, DbExpressionKind.Project, e.Distinct);
       foreach (ColumnReference item in row.Items)
+      {
         AppendSelectItem(result, Translate(item.Expression), item.VariableName);
+      }
       result.IsDistinct = e.Distinct;
       return CloseInput(result);
     }
@@ -329,7 +333,9 @@ namespace Devart.Common.Entity
         AppendSelectItem(result, value, key.VariableName);
       }
       foreach (ProjectionItem aggregate in e.Aggregates)
+      {
         AppendSelectItem(result, functionTranslator.TranslateAggregate(aggregate), aggregate.Name);
+      }
       return CloseInput(result);
     }
 
@@ -455,24 +461,53 @@ namespace Devart.Common.Entity
       string op;
       switch (e.ExpressionKind)
       {
-        case DbExpressionKind.Equals: op = " = "; break;
-        case DbExpressionKind.NotEquals: op = " <> "; break;
-        case DbExpressionKind.LessThan: op = " < "; break;
-        case DbExpressionKind.LessThanOrEquals: op = " <= "; break;
-        case DbExpressionKind.GreaterThan: op = " > "; break;
-        case DbExpressionKind.GreaterThanOrEquals: op = " >= "; break;
-        case DbExpressionKind.And: op = " AND "; break;
-        case DbExpressionKind.Or: op = " OR "; break;
-        case DbExpressionKind.Plus: op = " + "; break;
-        case DbExpressionKind.Minus: op = " - "; break;
-        case DbExpressionKind.Multiply: op = " * "; break;
-        case DbExpressionKind.Divide: op = " / "; break;
-        case DbExpressionKind.Modulo: op = " % "; break;
-        default: return VisitUnsupported(e);
+        case DbExpressionKind.Equals:
+          op = " = ";
+          break;
+        case DbExpressionKind.NotEquals:
+          op = " <> ";
+          break;
+        case DbExpressionKind.LessThan:
+          op = " < ";
+          break;
+        case DbExpressionKind.LessThanOrEquals:
+          op = " <= ";
+          break;
+        case DbExpressionKind.GreaterThan:
+          op = " > ";
+          break;
+        case DbExpressionKind.GreaterThanOrEquals:
+          op = " >= ";
+          break;
+        case DbExpressionKind.And:
+          op = " AND ";
+          break;
+        case DbExpressionKind.Or:
+          op = " OR ";
+          break;
+        case DbExpressionKind.Plus:
+          op = " + ";
+          break;
+        case DbExpressionKind.Minus:
+          op = " - ";
+          break;
+        case DbExpressionKind.Multiply:
+          op = " * ";
+          break;
+        case DbExpressionKind.Divide:
+          op = " / ";
+          break;
+        case DbExpressionKind.Modulo:
+          op = " % ";
+          break;
+        default:
+          return VisitUnsupported(e);
       }
       SqlStringBuilder builder = new SqlStringBuilder().Append("(");
       for (int i = 0; i < e.Expressions.Count; i++)
+      {
         builder.Append(i > 0 ? op : "").Append(Translate(e.Expressions[i]));
+      }
       return builder.Append(")");
     }
 
@@ -505,7 +540,9 @@ namespace Devart.Common.Entity
     {
       SqlStringBuilder builder = new SqlStringBuilder().Append("CASE");
       for (int i = 0; i < e.WhenExpressions.Count; i++)
+      {
         builder.Append(" WHEN ").Append(Translate(e.WhenExpressions[i])).Append(" THEN ").Append(Translate(e.ThenExpressions[i]));
+      }
       if (e.ElseExpression != null)
         builder.Append(" ELSE ").Append(Translate(e.ElseExpression));
       return builder.Append(" END");
@@ -531,7 +568,9 @@ namespace Devart.Common.Entity
     {
       SqlStringBuilder builder = new SqlStringBuilder().Append("(").Append(Translate(e.Argument())).Append(" IN (");
       for (int i = 0; i < e.Items().Count; i++)
+      {
         builder.Append(i > 0 ? ", " : "").Append(Translate(e.Items()[i]));
+      }
       return builder.Append("))");
     }
 

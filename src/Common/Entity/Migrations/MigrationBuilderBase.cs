@@ -42,7 +42,9 @@ namespace Devart.Common.Entity.Migrations
       Dictionary<string, DbCreateTableAction> created = new Dictionary<string, DbCreateTableAction>();
       HashSet<string> dropped = new HashSet<string>(migrationOperations.OfType<DropTableOperation>().Select(operation => Name(operation.Name)));
       foreach (MigrationOperation operation in migrationOperations)
+      {
         steps.Add(new KeyValuePair<MigrationOperation, List<ActionBase>>(operation, CreateActions(operation, created, dropped)));
+      }
       List<MigrationStatement> statements = new List<MigrationStatement>();
       foreach (KeyValuePair<MigrationOperation, List<ActionBase>> step in steps)
       {

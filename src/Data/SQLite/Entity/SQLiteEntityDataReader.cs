@@ -61,22 +61,38 @@ namespace Devart.Data.SQLite.Entity
     {
       switch (kind)
       {
-        case PrimitiveTypeKind.Binary: return typeof(byte[]);
-        case PrimitiveTypeKind.Boolean: return typeof(bool);
-        case PrimitiveTypeKind.Byte: return typeof(byte);
-        case PrimitiveTypeKind.DateTime: return typeof(DateTime);
-        case PrimitiveTypeKind.Decimal: return typeof(decimal);
-        case PrimitiveTypeKind.Double: return typeof(double);
-        case PrimitiveTypeKind.Guid: return typeof(Guid);
-        case PrimitiveTypeKind.Single: return typeof(float);
-        case PrimitiveTypeKind.SByte: return typeof(sbyte);
-        case PrimitiveTypeKind.Int16: return typeof(short);
-        case PrimitiveTypeKind.Int32: return typeof(int);
-        case PrimitiveTypeKind.Int64: return typeof(long);
-        case PrimitiveTypeKind.String: return typeof(string);
-        case PrimitiveTypeKind.Time: return typeof(TimeSpan);
-        case PrimitiveTypeKind.DateTimeOffset: return typeof(DateTimeOffset);
-        default: return null;
+        case PrimitiveTypeKind.Binary:
+          return typeof(byte[]);
+        case PrimitiveTypeKind.Boolean:
+          return typeof(bool);
+        case PrimitiveTypeKind.Byte:
+          return typeof(byte);
+        case PrimitiveTypeKind.DateTime:
+          return typeof(DateTime);
+        case PrimitiveTypeKind.Decimal:
+          return typeof(decimal);
+        case PrimitiveTypeKind.Double:
+          return typeof(double);
+        case PrimitiveTypeKind.Guid:
+          return typeof(Guid);
+        case PrimitiveTypeKind.Single:
+          return typeof(float);
+        case PrimitiveTypeKind.SByte:
+          return typeof(sbyte);
+        case PrimitiveTypeKind.Int16:
+          return typeof(short);
+        case PrimitiveTypeKind.Int32:
+          return typeof(int);
+        case PrimitiveTypeKind.Int64:
+          return typeof(long);
+        case PrimitiveTypeKind.String:
+          return typeof(string);
+        case PrimitiveTypeKind.Time:
+          return typeof(TimeSpan);
+        case PrimitiveTypeKind.DateTimeOffset:
+          return typeof(DateTimeOffset);
+        default:
+          return null;
       }
     }
   }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -6,11 +7,11 @@ using System.Data.Entity.Core;
 using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure.DependencyResolution;
 using System.Linq;
 using System.Xml;
 using Devart.Common.Entity;
 using Devart.Data.SQLite.Entity.Migrations;
-using System.Data.Entity.Infrastructure.DependencyResolution;
 using Kind = Devart.Common.Entity.PrimitiveTypeKind;
 using PrimitiveTypeKind = System.Data.Entity.Core.Metadata.Edm.PrimitiveTypeKind;
 
@@ -35,8 +36,8 @@ namespace Devart.Data.SQLite.Entity
     private SQLiteProviderServices()
     {
       Registry.Instance.Register("SQLite", this);
-      AddDependencyResolver(new SingletonDependencyResolver<System.Func<System.Data.Entity.Migrations.Sql.MigrationSqlGenerator>>(
-        () => new SqliteMigrationBuilder(System.DateTime.Now) { ProviderServices = this }, ProviderInvariantName));
+      AddDependencyResolver(new SingletonDependencyResolver<Func<System.Data.Entity.Migrations.Sql.MigrationSqlGenerator>>(
+        () => new SqliteMigrationBuilder(DateTime.Now) { ProviderServices = this }, ProviderInvariantName));
     }
 
     private SQLiteProviderServices(string manifestToken)
@@ -44,19 +45,19 @@ namespace Devart.Data.SQLite.Entity
       this.manifestToken = manifestToken;
     }
 
-    internal System.Version ServerVersion
+    internal Version ServerVersion
     {
-      get { return System.Version.Parse(manifestToken); }
+      get { return Version.Parse(manifestToken); }
     }
 
     internal bool SupportsColumnRename
     {
-      get { return ServerVersion >= new System.Version(3, 25); }
+      get { return ServerVersion >= new Version(3, 25); }
     }
 
     internal bool SupportsColumnDrop
     {
-      get { return ServerVersion >= new System.Version(3, 35); }
+      get { return ServerVersion >= new Version(3, 35); }
     }
 
     protected override void DbCreateDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
