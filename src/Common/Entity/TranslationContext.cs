@@ -253,6 +253,15 @@ namespace Devart.Common.Entity
       statement.OutputColumns.Add(name);
     }
 
+    private SqlSelectStatement AppendRow(SqlSelectStatement statement, SingleElementListExpression row)
+    {
+      foreach (ColumnReference item in row.Items)
+      {
+        AppendSelectItem(statement, Translate(item.Expression), item.VariableName);
+      }
+      return statement;
+    }
+
     private SqlSelectStatement OpenInput(ColumnReference input, DbExpressionKind kind, bool distinct)
     {
       SqlSymbol fromSymbol;
@@ -291,11 +300,7 @@ namespace Devart.Common.Entity
       SingleElementListExpression row = e.Projection as SingleElementListExpression;
       if (row == null)
         throw new NotSupportedException("A projection must be a row.");
-      SqlSelectStatement result = OpenInput(e.Input, DbExpressionKind.Project, e.Distinct);
-      foreach (ColumnReference item in row.Items)
-      {
-        AppendSelectItem(result, Translate(item.Expression), item.VariableName);
-      }
+      SqlSelectStatement result = AppendRow(OpenInput(e.Input, DbExpressionKind.Project, e.Distinct), row);
       result.IsDistinct = e.Distinct;
       return CloseInput(result);
     }
@@ -305,12 +310,7 @@ namespace Devart.Common.Entity
     /// </summary>
     public override SqlFragment VisitSingleElementList(SingleElementListExpression e)
     {
-      SqlSelectStatement result = CreateFragment();
-      foreach (ColumnReference item in e.Items)
-      {
-        AppendSelectItem(result, Translate(item.Expression), item.VariableName);
-      }
-      return result;
+      return AppendRow(CreateFragment(), e);
     }
 
     public override SqlFragment VisitSort(SortExpression e)
