@@ -3,8 +3,10 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Common;
 using System.Data.Entity;
+using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
+using Devart.Common.Entity;
 using Devart.Data.SQLite;
 using Devart.Data.SQLite.Entity;
 using Devart.Data.SQLite.Entity.Configuration;
@@ -63,10 +65,20 @@ namespace BackEnd.Tests
       return new Club(path).Database.SqlQuery<string>("SELECT sql FROM sqlite_master WHERE type = 'table' ORDER BY name").ToList();
     }
 
+    private static bool IsDatabaseEmpty(string path)
+    {
+      Club club = new Club(path);
+      MetadataWorkspace workspace = ((IObjectContextAdapter)club).ObjectContext.MetadataWorkspace;
+      club.Database.Connection.Open();
+      return new SQLiteDatabaseCleaner(workspace.GetItemCollection(DataSpace.SSpace) as StoreItemCollection, club.Database.Connection, null, new ProviderSettings()).IsDatabaseEmpty();
+    }
+
     [Fact]
     public void ExistsIsFalseOnEmptyFile()
     {
-      Assert.False(new Club(TestDatabase.Create("")).Database.Exists());
+      string path = TestDatabase.Create("");
+      Assert.False(new Club(path).Database.Exists());
+      Assert.True(IsDatabaseEmpty(path));
     }
 
     [Fact]
@@ -90,6 +102,7 @@ namespace BackEnd.Tests
       club.SaveChanges();
       Assert.Equal(1, club.Members.Count(m => m.Name == "ANN"));
       Assert.True(new Club(path).Database.Exists());
+      Assert.False(IsDatabaseEmpty(path));
     }
 
     [Fact]

@@ -238,13 +238,9 @@ namespace Devart.Common.Entity
       Run();
     }
 
-    /// <summary>
-    /// IsDatabaseEmpty answers whether the model's tables (with no model, the file's objects, when
-    /// the delete behaviour covers them) are there.
-    /// </summary>
     public bool DatabaseExists()
     {
-      return Open(() => IsDatabaseEmpty());
+      return Open(() => !IsDatabaseEmpty());
     }
 
     public void DeleteDatabase()

@@ -37,7 +37,7 @@ namespace Devart.Common.Entity
 
     public static QualifiedNamedType Create(string nspace, string name, PrimitiveTypeKind primitiveTypeKind, Type clrType, bool nullable)
     {
-      return new QualifiedNamedType(nspace, name, primitiveTypeKind);
+      return new QualifiedNamedType(nspace, name, primitiveTypeKind) { IsNullable = nullable };
     }
 
     public static QualifiedNamedType Create(string nspace, string name, PrimitiveTypeKind primitiveTypeKind, Type clrType)

@@ -105,7 +105,7 @@ namespace Devart.Data.SQLite.Entity
       if (deleteAll && SQLiteEntityProviderConfig.Instance.DatabaseScript.DeleteDatabaseBehaviour != DeleteDatabaseBehaviour.AllSchemaObjects)
         return true;
       string sql = GetObjectCountQuery(entitySetList, deleteAll);
-      return Convert.ToInt32(ExecuteScalar(sql)) > 0;
+      return Convert.ToInt32(ExecuteScalar(sql)) == 0;
     }
 
     /// <summary>

@@ -92,7 +92,7 @@ namespace Devart.Data.SQLite.Entity
       {
         Writer.Append(" COLLATE ");
         // The enum member name is written in upper case, for example Nocase becomes NOCASE.
-        Writer.Append(sqliteColumn.GetCollation().ToString().ToUpper());
+        Writer.Append(sqliteColumn.GetCollation().ToString().ToUpperInvariant());
       }
 
       if (sqliteColumn.GetGenerator() != null)
