@@ -103,6 +103,16 @@ namespace BackEnd.Tests
     }
   }
 
+  public class FailingShopMigrations : ShopMigrations
+  {
+    public FailingShopMigrations(string path)
+      : base(path)
+    {
+      MigrationsNamespace = typeof(Failing.AddRequiredStock).Namespace;
+      ContextKey = typeof(ShopMigrations).ToString();
+    }
+  }
+
   public class MigrationTests
   {
     private static List<string> Query(string path, string sql)
@@ -163,6 +173,16 @@ namespace BackEnd.Tests
       Assert.Equal(2, migrator.GetDatabaseMigrations().Count());
     }
 
+    [Fact]
+    public void FailedMigrationKeepsTheDatabase()
+    {
+      string path = TestDatabase.Create("");
+      new DbMigrator(new ShopMigrations(path)).Update();
+      Assert.Throws<NotSupportedException>(() => new DbMigrator(new FailingShopMigrations(path)).Update());
+      Assert.Equal(new[] { "Docs", "Items", "__MigrationHistory" }, Query(path, "SELECT name FROM sqlite_master WHERE name IN ('Docs', 'Items', '__MigrationHistory') ORDER BY name"));
+      Assert.Equal(2, new DbMigrator(new ShopMigrations(path)).GetDatabaseMigrations().Count());
+    }
+
     public static IEnumerable<object[]> Rejected()
     {
       ColumnModel notNull = new ColumnModel(System.Data.Entity.Core.Metadata.Edm.PrimitiveTypeKind.Int32) { Name = "Stock", IsNullable = false };
@@ -185,6 +205,19 @@ namespace BackEnd.Tests
       MigrationSqlGenerator generator = DbConfiguration.DependencyResolver.GetService<Func<MigrationSqlGenerator>>(SQLiteProviderServices.ProviderInvariantName)();
       NotSupportedException error = Assert.Throws<NotSupportedException>(() => generator.Generate(new[] { operation }, manifestToken).ToList());
       Assert.Contains(message, error.Message);
+    }
+  }
+}
+
+namespace BackEnd.Tests.Failing
+{
+  public class AddRequiredStock : SQLiteMigration
+  {
+    public override string Id => "202001010000003_AddRequiredStock";
+
+    public override void Up()
+    {
+      AddColumn("dbo.Items", "Count", c => c.Int(nullable: false));
     }
   }
 }

@@ -95,7 +95,7 @@ namespace Devart.Data.SQLite.Entity
     }
 
     /// <summary>
-    /// With no entity sets, the answer is true unless the delete behaviour covers all schema
+    /// With no entity sets, the answer is false unless the delete behaviour covers all schema
     /// objects. The count query result is then compared against zero.
     /// </summary>
     internal override bool IsDatabaseEmpty()
@@ -103,7 +103,7 @@ namespace Devart.Data.SQLite.Entity
       List<EntitySet> entitySetList = GetEntitySetList();
       bool deleteAll = entitySetList.Count == 0;
       if (deleteAll && SQLiteEntityProviderConfig.Instance.DatabaseScript.DeleteDatabaseBehaviour != DeleteDatabaseBehaviour.AllSchemaObjects)
-        return true;
+        return false;
       string sql = GetObjectCountQuery(entitySetList, deleteAll);
       return Convert.ToInt32(ExecuteScalar(sql)) == 0;
     }
