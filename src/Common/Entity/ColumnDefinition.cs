@@ -3,7 +3,7 @@ namespace Devart.Common.Entity
   internal partial class ColumnDefinition : PropertyExpression
   {
     public ColumnDefinition(string name, TableDefinition table)
-      : base(name, (DbExpression) table)
+      : base(name, table)
     {
     }
 
@@ -46,8 +46,8 @@ namespace Devart.Common.Entity
     /// </summary>
     public TableDefinition Instance => (TableDefinition) base.Instance;
 
-    public override void AcceptVisitor(DbExpressionVisitor visitor) => visitor.Visit((PropertyExpression) this);
+    public override void AcceptVisitor(DbExpressionVisitor visitor) => visitor.Visit(this);
 
-    public override TResult AcceptTypedVisitor<TResult>(TypedDbExpressionVisitor<TResult> visitor) => visitor.Visit((PropertyExpression) this);
+    public override TResult AcceptTypedVisitor<TResult>(TypedDbExpressionVisitor<TResult> visitor) => visitor.Visit(this);
   }
 }

@@ -73,7 +73,7 @@ namespace Devart.Common.Entity
     internal static PrimitiveTypeKind GetTypeKind(Edm.TypeUsage type)
     {
       Edm.PrimitiveType primitiveType = type.EdmType as Edm.PrimitiveType;
-      return primitiveType == null ? PrimitiveTypeKind.Default : (PrimitiveTypeKind)(int)primitiveType.PrimitiveTypeKind;
+      return primitiveType == null ? PrimitiveTypeKind.Default : (PrimitiveTypeKind)primitiveType.PrimitiveTypeKind;
     }
 
     internal static string GetTableName(Edm.EntitySetBase entitySet)

@@ -9,7 +9,7 @@ namespace Devart.Common.Entity
     /// after construction.
     /// </summary>
     public InExpression()
-      : this((DbExpression) null, new List<DbExpression>())
+      : this(null, new List<DbExpression>())
     {
     }
 

@@ -8,7 +8,7 @@ namespace Devart.Common.Entity
     /// A scan with no table name; the name, schema and alias can be set later.
     /// </summary>
     public ScanExpression()
-      : this((string) null)
+      : this(null)
     {
     }
 
@@ -56,7 +56,7 @@ namespace Devart.Common.Entity
     {
       if (this.columns == null)
         this.columns = new List<PropertyExpression>();
-      return (IEnumerable<PropertyExpression>) this.columns;
+      return this.columns;
     }
 
     /// <summary>
@@ -64,7 +64,7 @@ namespace Devart.Common.Entity
     /// </summary>
     public virtual PropertyExpression AddColumn(string name)
     {
-      PropertyExpression column = new PropertyExpression(name, (DbExpression) this);
+      PropertyExpression column = new PropertyExpression(name, this);
       if (this.columns == null)
         this.columns = new List<PropertyExpression>();
       this.columns.Add(column);

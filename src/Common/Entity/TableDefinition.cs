@@ -19,21 +19,21 @@ namespace Devart.Common.Entity
     {
       ColumnDefinition column = new ColumnDefinition(name, this);
       this.ColumnDefinitions().Add(column);
-      return (PropertyExpression) column;
+      return column;
     }
 
     /// <summary>
     /// Lazy filter; reflects the IsPrimaryKey flags as they are when enumerated.
     /// </summary>
-    public IEnumerable<ColumnDefinition> PrimaryKeyColumns() => this.ColumnDefinitions().Where<ColumnDefinition>(column => column.IsPrimaryKey);
+    public IEnumerable<ColumnDefinition> PrimaryKeyColumns() => this.ColumnDefinitions().Where(column => column.IsPrimaryKey);
 
     public override IEnumerable<PropertyExpression> Columns() => this.ColumnDefinitions().OfType<PropertyExpression>();
 
     /// <summary>
     /// Visitors see a table definition as a plain scan, so no separate visitor overload is needed.
     /// </summary>
-    public override void AcceptVisitor(DbExpressionVisitor visitor) => visitor.Visit((ScanExpression) this);
+    public override void AcceptVisitor(DbExpressionVisitor visitor) => visitor.Visit(this);
 
-    public override TResult AcceptTypedVisitor<TResult>(TypedDbExpressionVisitor<TResult> visitor) => visitor.Visit((ScanExpression) this);
+    public override TResult AcceptTypedVisitor<TResult>(TypedDbExpressionVisitor<TResult> visitor) => visitor.Visit(this);
   }
 }

@@ -184,7 +184,7 @@ namespace Devart.Common.Entity.Migrations
     private static ColumnDefinition AddColumn(TableDefinition table, ColumnModel model)
     {
       ColumnDefinition column = (ColumnDefinition)table.AddColumn(model.Name);
-      column.PrimitiveTypeKind = (PrimitiveTypeKind)(int)model.Type;
+      column.PrimitiveTypeKind = (PrimitiveTypeKind)model.Type;
       column.IsNullable = model.IsNullable != false;
       column.DefaultValue = model.DefaultValueSql ?? (model.DefaultValue == null ? null : TranslationContext.FormatLiteral(model.DefaultValue));
       return column;

@@ -35,7 +35,7 @@ namespace Devart.Data.SQLite.Entity
     {
       if (this.BatchSize() > 0)
         SQLiteBatchHelper.Prepare((SQLiteConnection) this.GetConnection(), this.BatchSize(), this.CommandText);
-      return (EntityDataReaderBase) new SQLiteEntityDataReader(((DbCommand) this.GetStoreCommand()).ExecuteReader(behavior), this.GetResultTypes());
+      return new SQLiteEntityDataReader(((DbCommand) this.GetStoreCommand()).ExecuteReader(behavior), this.GetResultTypes());
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ namespace Devart.Data.SQLite.Entity
       ICloneable cloneable = ((DbCommand) this.GetStoreCommand()) as ICloneable;
       if (cloneable == null)
         throw new InvalidOperationException("Clonable command waiting.");
-      return (object) new SQLiteCommand((DbCommandBase) cloneable.Clone(), this.GetCommandInfo(), this.GetResultTypes(), this.BatchSize(), this.GetDmlGenerator(), this.entityContext);
+      return new SQLiteCommand((DbCommandBase) cloneable.Clone(), this.GetCommandInfo(), this.GetResultTypes(), this.BatchSize(), this.GetDmlGenerator(), this.entityContext);
     }
 
     object ICloneable.Clone() => this.Clone();
@@ -57,7 +57,7 @@ namespace Devart.Data.SQLite.Entity
       return ((DbCommand) this.GetStoreCommand()).CreateParameter();
     }
 
-    protected override EntityCommandSettings GetCommandSettings() => (EntityCommandSettings) SQLiteEntityCommandSettings.Default;
+    protected override EntityCommandSettings GetCommandSettings() => SQLiteEntityCommandSettings.Default;
 
     public override EntityProviderContext GetEntityContext() => this.entityContext;
   }

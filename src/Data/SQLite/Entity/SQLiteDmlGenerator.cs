@@ -53,7 +53,7 @@ namespace Devart.Data.SQLite.Entity
     {
       builder.Append(" DEFAULT VALUES");
       if (tree.HasReturning())
-        this.WriteStatement(builder, (ModificationCommandTree) tree, context, tree.Returning());
+        this.WriteStatement(builder, tree, context, tree.Returning());
       command.CommandText = builder.ToString();
       return true;
     }
@@ -67,13 +67,13 @@ namespace Devart.Data.SQLite.Entity
 
     protected override bool SupportsReturningIdentity() => true;
 
-    internal override DbParameterBase CreateParameter() => (DbParameterBase) new SQLiteParameter();
+    internal override DbParameterBase CreateParameter() => new SQLiteParameter();
 
-    protected override TableExpressionBase CreateTableDefinition() => (TableExpressionBase) new TableDefinition();
+    protected override TableExpressionBase CreateTableDefinition() => new TableDefinition();
 
     protected override DmlStatementContext CreateSqlBuilder(StringBuilder builder, ModificationCommandTree tree, bool flag)
     {
-      return (DmlStatementContext) new SQLiteDmlStatementContext(builder, tree, flag, this.GetSqlConnection());
+      return new SQLiteDmlStatementContext(builder, tree, flag, this.GetSqlConnection());
     }
 
     /// <summary>

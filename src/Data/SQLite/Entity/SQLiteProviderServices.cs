@@ -191,12 +191,12 @@ namespace Devart.Data.SQLite.Entity
     public override TypeUsage GetEdmType(TypeUsage storeType)
     {
       Kind kind = SQLiteDataTypes.Instance.GetTypeKind(storeType.EdmType.Name);
-      return CreateTypeUsage(PrimitiveType.GetEdmPrimitiveType((PrimitiveTypeKind)(int)kind), storeType);
+      return CreateTypeUsage(PrimitiveType.GetEdmPrimitiveType((PrimitiveTypeKind)kind), storeType);
     }
 
     public override TypeUsage GetStoreType(TypeUsage edmType)
     {
-      Kind kind = (Kind)(int)((PrimitiveType)edmType.EdmType).PrimitiveTypeKind;
+      Kind kind = (Kind)((PrimitiveType)edmType.EdmType).PrimitiveTypeKind;
       return CreateTypeUsage(StoreTypeNameToStorePrimitiveType[SQLiteDataTypes.Instance.GetStoreTypeName(kind)], edmType);
     }
 

@@ -1,6 +1,5 @@
 using Devart.Common.Entity;
 using System;
-using System.Collections.Generic;
 
 namespace Devart.Data.SQLite.Entity
 {
@@ -34,10 +33,10 @@ namespace Devart.Data.SQLite.Entity
       else
       {
         if (expression.ExpressionKind != DbExpressionKind.CrossApply)
-          throw new ArgumentException(string.Format("Unexpected expression kind '{0}'", (object) expression.ExpressionKind));
+          throw new ArgumentException(string.Format("Unexpected expression kind '{0}'", expression.ExpressionKind));
         Str = "CROSS APPLY";
       }
-      throw new NotSupportedException(string.Format("{0} is not supported by SQLite.", (object) Str));
+      throw new NotSupportedException(string.Format("{0} is not supported by SQLite.", Str));
     }
 
     /// <summary>
@@ -50,10 +49,10 @@ namespace Devart.Data.SQLite.Entity
       SqlSymbol fromSymbol;
       // An incompatible inner statement is wrapped as a subquery aliased "top" before the limit is
       // attached.
-      if (!this.IsCompatible((SqlSelectStatement) statement, expression.ExpressionKind))
+      if (!this.IsCompatible(statement, expression.ExpressionKind))
       {
-        statement = (SQLiteSelectStatement) this.CreateNewSelectStatement((SqlSelectStatement) statement, "top", expression.Limit(), out fromSymbol);
-        this.AddFromSymbol((SqlSelectStatement) statement, "top", fromSymbol, false);
+        statement = (SQLiteSelectStatement) this.CreateNewSelectStatement(statement, "top", expression.Limit(), out fromSymbol);
+        this.AddFromSymbol(statement, "top", fromSymbol, false);
       }
       SQLiteLimitClause limitClause;
       if (statement.LimitClause() == null)
@@ -61,7 +60,7 @@ namespace Devart.Data.SQLite.Entity
       else
         limitClause = new SQLiteLimitClause(statement.LimitClause().Skip(), base.Translate(expression.Offset()));
       statement.SetLimitClause(limitClause);
-      return (SqlFragment) statement;
+      return statement;
     }
 
     /// <summary>
@@ -80,16 +79,16 @@ namespace Devart.Data.SQLite.Entity
     {
       SqlSymbol fromSymbol;
       SQLiteSelectStatement statement = (SQLiteSelectStatement) this.VisitInputExpression(expression.Input().Expression, expression.Input().VariableName, expression.Input().Expression, out fromSymbol);
-      if (!this.IsCompatible((SqlSelectStatement) statement, expression.ExpressionKind))
-        statement = (SQLiteSelectStatement) this.CreateNewSelectStatement((SqlSelectStatement) statement, expression.Input().VariableName, expression.Input().Expression, out fromSymbol);
+      if (!this.IsCompatible(statement, expression.ExpressionKind))
+        statement = (SQLiteSelectStatement) this.CreateNewSelectStatement(statement, expression.Input().VariableName, expression.Input().Expression, out fromSymbol);
       // Sort keys are resolved in their own scope with the statement pushed, so their column names
       // bind to this input; stack and scope are popped in reverse order.
       if (expression.SortKeys().Count > 0)
       {
-        selectStatementStack.Push((SqlSelectStatement) statement);
+        selectStatementStack.Push(statement);
         symbolTable.EnterScope();
-        this.AddFromSymbol((SqlSelectStatement) statement, expression.Input().VariableName, fromSymbol);
-        this.AddSortKeys(statement.OrderBy(), (IList<SortKey>) expression.SortKeys());
+        this.AddFromSymbol(statement, expression.Input().VariableName, fromSymbol);
+        this.AddSortKeys(statement.OrderBy(), expression.SortKeys());
         symbolTable.ExitScope();
         selectStatementStack.Pop();
       }
@@ -99,12 +98,12 @@ namespace Devart.Data.SQLite.Entity
       else
         limitClause = new SQLiteLimitClause(base.Translate(expression.Count()), statement.LimitClause().Limit());
       statement.SetLimitClause(limitClause);
-      return (SqlFragment) statement;
+      return statement;
     }
 
     protected override SqlSelectStatement CreateFragment()
     {
-      return (SqlSelectStatement) new SQLiteSelectStatement(this);
+      return new SQLiteSelectStatement(this);
     }
 
     /// <summary>
@@ -117,7 +116,7 @@ namespace Devart.Data.SQLite.Entity
       ITypeDescriptor type)
     {
       PrimitiveTypeKind primitiveTypeKind = type.GetTypeKind();
-      string str = (string) null;
+      string str = null;
       switch (primitiveTypeKind)
       {
         case PrimitiveTypeKind.Binary:
@@ -159,11 +158,11 @@ namespace Devart.Data.SQLite.Entity
           str = "guid";
           break;
       }
-      builder.Append((object) " CAST(");
+      builder.Append(" CAST(");
       this.WriteConstant(builder, value);
-      builder.Append((object) " AS ");
-      builder.Append((object) str);
-      builder.Append((object) ")");
+      builder.Append(" AS ");
+      builder.Append(str);
+      builder.Append(")");
     }
 
     /// <summary>
@@ -172,17 +171,17 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     protected override SqlWriterBase CreateSqlWriter()
     {
-      return (SqlWriterBase) new SQLiteSqlWriter(this.GetRawCommand());
+      return new SQLiteSqlWriter(this.GetRawCommand());
     }
 
     protected override FunctionMapperBase GetFunctionMapper()
     {
-      return (FunctionMapperBase) SQLiteFunctionMapper.Instance;
+      return SQLiteFunctionMapper.Instance;
     }
 
     protected override FunctionTranslatorBase CreateExpressionFactory()
     {
-      return (FunctionTranslatorBase) new SqliteFunctionTranslator(this);
+      return new SqliteFunctionTranslator(this);
     }
 
     internal SQLiteProviderContext GetRawCommand()

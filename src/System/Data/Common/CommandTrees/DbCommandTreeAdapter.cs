@@ -12,6 +12,6 @@ namespace System.Data.Common.CommandTrees
     {
     }
 
-    protected override CommandTreeBase CreateCommandTree() => (CommandTreeBase) new AdaptedCommandTree(this.GetSource());
+    protected override CommandTreeBase CreateCommandTree() => new AdaptedCommandTree(this.GetSource());
   }
 }
