@@ -29,7 +29,7 @@ namespace Devart.Common.Entity
         return NoType;
       }
 
-      public override ITypeDescriptor VisitNavigation(JoinExpression2 e)
+      public override ITypeDescriptor VisitApply(JoinExpression2 e)
       {
         return e.Left().Expression.Accept<ITypeDescriptor>(this);
       }
@@ -172,12 +172,12 @@ namespace Devart.Common.Entity
         return NoType;
       }
 
-      public override ITypeDescriptor VisitNested(LikeExpression e)
+      public override ITypeDescriptor VisitLike(LikeExpression e)
       {
         return e.Input().Accept<ITypeDescriptor>(this);
       }
 
-      public override ITypeDescriptor VisitCollection(LimitExpression e)
+      public override ITypeDescriptor VisitLimit(LimitExpression e)
       {
         return e.Limit().Accept<ITypeDescriptor>(this);
       }
@@ -214,7 +214,7 @@ namespace Devart.Common.Entity
         return NoType;
       }
 
-      public override ITypeDescriptor VisitStringLiteral(ParameterReferenceExpression e)
+      public override ITypeDescriptor VisitParameterReference(ParameterReferenceExpression e)
       {
         return e;
       }
@@ -224,7 +224,7 @@ namespace Devart.Common.Entity
         return e.Projection.Accept<ITypeDescriptor>(this);
       }
 
-      public override ITypeDescriptor VisitValueLiteral(PropertyExpression e)
+      public override ITypeDescriptor VisitPropertyReference(PropertyExpression e)
       {
         return e;
       }
@@ -253,7 +253,7 @@ namespace Devart.Common.Entity
       /// Count() and First() come from LINQ, so the column sequence may be enumerated twice.
       /// Exactly one column is typed.
       /// </summary>
-      public override ITypeDescriptor VisitColumnList(ScanExpression e)
+      public override ITypeDescriptor VisitScan(ScanExpression e)
       {
         if (e.Columns().Count() == 1)
         {
@@ -262,7 +262,7 @@ namespace Devart.Common.Entity
         return NoType;
       }
 
-      public override ITypeDescriptor VisitValueSet(SkipExpression e)
+      public override ITypeDescriptor VisitSkip(SkipExpression e)
       {
         return e.Input().Expression.Accept<ITypeDescriptor>(this);
       }
@@ -292,7 +292,7 @@ namespace Devart.Common.Entity
         return NoType;
       }
 
-      public override ITypeDescriptor VisitSqliteFunction(InExpression e)
+      public override ITypeDescriptor VisitInList(InExpression e)
       {
         return NoType;
       }
@@ -300,7 +300,7 @@ namespace Devart.Common.Entity
       /// <summary>
       /// The type comes from the skip clause, not from the input.
       /// </summary>
-      public override ITypeDescriptor VisitSelect(SkipTakeExpression e)
+      public override ITypeDescriptor VisitSkipTake(SkipTakeExpression e)
       {
         return e.SkipClause().Accept<ITypeDescriptor>(this);
       }

@@ -281,7 +281,7 @@ namespace Devart.Common.Entity
       return statement;
     }
 
-    public override SqlFragment VisitColumnList(ScanExpression e)
+    public override SqlFragment VisitScan(ScanExpression e)
     {
       return new SqlStringBuilder().Append(Quote(e.TableName()));
     }
@@ -395,17 +395,17 @@ namespace Devart.Common.Entity
       joinSymbol.Children[input.VariableName] = symbol;
     }
 
-    public override SqlFragment VisitNavigation(JoinExpression2 e)
+    public override SqlFragment VisitApply(JoinExpression2 e)
     {
       return TranslateApply(e);
     }
 
-    public override SqlFragment VisitCollection(LimitExpression e)
+    public override SqlFragment VisitLimit(LimitExpression e)
     {
       return TranslateLimit(e);
     }
 
-    public override SqlFragment VisitValueSet(SkipExpression e)
+    public override SqlFragment VisitSkip(SkipExpression e)
     {
       return TranslateSkip(e);
     }
@@ -418,7 +418,7 @@ namespace Devart.Common.Entity
       return symbol;
     }
 
-    public override SqlFragment VisitValueLiteral(PropertyExpression e)
+    public override SqlFragment VisitPropertyReference(PropertyExpression e)
     {
       SqlSymbol symbol = Translate(e.Instance) as SqlSymbol;
       if (symbol == null)
@@ -444,7 +444,7 @@ namespace Devart.Common.Entity
       return TranslateConstant(e);
     }
 
-    public override SqlFragment VisitStringLiteral(ParameterReferenceExpression e)
+    public override SqlFragment VisitParameterReference(ParameterReferenceExpression e)
     {
       return new SqlStringBuilder().Append("@" + e.ParameterName);
     }
@@ -555,7 +555,7 @@ namespace Devart.Common.Entity
       return builder;
     }
 
-    public override SqlFragment VisitNested(LikeExpression e)
+    public override SqlFragment VisitLike(LikeExpression e)
     {
       SqlStringBuilder builder = new SqlStringBuilder().Append("(").Append(Translate(e.Input()));
       builder.Append(e.IsNegated() ? " NOT LIKE " : " LIKE ").Append(Translate(e.Pattern()));
@@ -564,7 +564,7 @@ namespace Devart.Common.Entity
       return builder.Append(")");
     }
 
-    public override SqlFragment VisitSqliteFunction(InExpression e)
+    public override SqlFragment VisitInList(InExpression e)
     {
       SqlStringBuilder builder = new SqlStringBuilder().Append("(").Append(Translate(e.Argument())).Append(" IN (");
       for (int i = 0; i < e.Items().Count; i++)
