@@ -179,7 +179,7 @@ namespace Devart.Common.Entity
 
       public override ITypeDescriptor VisitLimit(LimitExpression e)
       {
-        return e.Limit().Accept<ITypeDescriptor>(this);
+        return e.Argument().Accept<ITypeDescriptor>(this);
       }
 
       /// <summary>

@@ -2,8 +2,8 @@ namespace Devart.Common.Entity
 {
   internal partial class LimitExpression
   {
+    private DbExpression argument;
     private DbExpression limit;
-    private DbExpression offset;
-    private bool isPercent;
+    private bool withTies;
   }
 }

@@ -3,14 +3,24 @@ namespace Devart.Common.Entity
   internal partial class LimitExpression : DbExpression
   {
     /// <summary>
-    /// Offset is the row count in TranslateLimit; IsPercent is stored but not read there.
+    /// WithTies is stored but not read by TranslateLimit.
     /// </summary>
-    public LimitExpression(DbExpression limit, DbExpression offset, bool isPercent)
+    public LimitExpression(DbExpression argument, DbExpression limit, bool withTies)
       : base(DbExpressionKind.Limit)
     {
+      this.SetArgument(argument);
       this.SetLimit(limit);
-      this.SetOffset(offset);
-      this.SetIsPercent(isPercent);
+      this.SetWithTies(withTies);
+    }
+
+    public DbExpression Argument()
+    {
+      return this.argument;
+    }
+
+    public void SetArgument(DbExpression value)
+    {
+      this.argument = value;
     }
 
     public DbExpression Limit()
@@ -23,27 +33,14 @@ namespace Devart.Common.Entity
       this.limit = value;
     }
 
-    /// <summary>
-    /// TranslateLimit sends this value to the clause's limit slot.
-    /// </summary>
-    public DbExpression Offset()
+    public bool WithTies()
     {
-      return this.offset;
+      return this.withTies;
     }
 
-    public void SetOffset(DbExpression value)
+    public void SetWithTies(bool value)
     {
-      this.offset = value;
-    }
-
-    public bool IsPercent()
-    {
-      return this.isPercent;
-    }
-
-    public void SetIsPercent(bool value)
-    {
-      this.isPercent = value;
+      this.withTies = value;
     }
 
     public override void AcceptVisitor(DbExpressionVisitor visitor)

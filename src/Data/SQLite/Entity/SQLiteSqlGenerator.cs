@@ -45,20 +45,20 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     public override SqlFragment TranslateLimit(LimitExpression expression)
     {
-      SQLiteSelectStatement statement = (SQLiteSelectStatement) this.VisitExpressionEnsureSqlStatement(expression.Limit(), false);
+      SQLiteSelectStatement statement = (SQLiteSelectStatement) this.VisitExpressionEnsureSqlStatement(expression.Argument(), false);
       SqlSymbol fromSymbol;
       // An incompatible inner statement is wrapped as a subquery aliased "top" before the limit is
       // attached.
       if (!this.IsCompatible(statement, expression.ExpressionKind))
       {
-        statement = (SQLiteSelectStatement) this.CreateNewSelectStatement(statement, "top", expression.Limit(), out fromSymbol);
+        statement = (SQLiteSelectStatement) this.CreateNewSelectStatement(statement, "top", expression.Argument(), out fromSymbol);
         this.AddFromSymbol(statement, "top", fromSymbol, false);
       }
       SQLiteLimitClause limitClause;
       if (statement.LimitClause() == null)
-        limitClause = new SQLiteLimitClause(null, base.Translate(expression.Offset()));
+        limitClause = new SQLiteLimitClause(null, base.Translate(expression.Limit()));
       else
-        limitClause = new SQLiteLimitClause(statement.LimitClause().Skip(), base.Translate(expression.Offset()));
+        limitClause = new SQLiteLimitClause(statement.LimitClause().Skip(), base.Translate(expression.Limit()));
       statement.SetLimitClause(limitClause);
       return statement;
     }
