@@ -166,7 +166,7 @@ namespace Devart.Common.Entity
         case Ef.DbExpressionKind.CrossApply:
         case Ef.DbExpressionKind.OuterApply:
           Ef.DbApplyExpression apply = (Ef.DbApplyExpression)e;
-          return new JoinExpression2(Kind(e.ExpressionKind), Input(apply.Input), Input(apply.Apply));
+          return new ApplyExpression(Kind(e.ExpressionKind), Input(apply.Input), Input(apply.Apply));
         case Ef.DbExpressionKind.Property:
           Ef.DbPropertyExpression property = (Ef.DbPropertyExpression)e;
           return new PropertyExpression(property.Property.Name, Convert(property.Instance), GetTypeKind(property.ResultType));

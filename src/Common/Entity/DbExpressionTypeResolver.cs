@@ -29,7 +29,7 @@ namespace Devart.Common.Entity
         return NoType;
       }
 
-      public override ITypeDescriptor VisitApply(JoinExpression2 e)
+      public override ITypeDescriptor VisitApply(ApplyExpression e)
       {
         return e.Left().Expression.Accept<ITypeDescriptor>(this);
       }

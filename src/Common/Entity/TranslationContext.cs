@@ -53,7 +53,7 @@ namespace Devart.Common.Entity
       return writer.QuoteIdentifier(name);
     }
 
-    public virtual SqlFragment TranslateApply(JoinExpression2 expression)
+    public virtual SqlFragment TranslateApply(ApplyExpression expression)
     {
       throw new NotSupportedException(expression.ExpressionKind.ToString());
     }
@@ -395,7 +395,7 @@ namespace Devart.Common.Entity
       joinSymbol.Children[input.VariableName] = symbol;
     }
 
-    public override SqlFragment VisitApply(JoinExpression2 e)
+    public override SqlFragment VisitApply(ApplyExpression e)
     {
       return TranslateApply(e);
     }

@@ -9,7 +9,7 @@ namespace Devart.Common.Entity
   internal abstract class TypedDbExpressionVisitor<R>
   {
     public virtual R Visit(ConstantExpression e) => VisitConstant(e);
-    public virtual R Visit(JoinExpression2 e) => VisitApply(e);
+    public virtual R Visit(ApplyExpression e) => VisitApply(e);
     public virtual R Visit(CompositeExpression e) => VisitComposite(e);
     public virtual R Visit(CaseExpression e) => VisitCase(e);
     public virtual R Visit(CastExpression e) => VisitCast(e);
@@ -54,7 +54,7 @@ namespace Devart.Common.Entity
     public virtual R Visit(SkipTakeExpression e) => VisitSkipTake(e);
 
     public virtual R VisitConstant(ConstantExpression e) => VisitUnsupported(e);
-    public virtual R VisitApply(JoinExpression2 e) => VisitUnsupported(e);
+    public virtual R VisitApply(ApplyExpression e) => VisitUnsupported(e);
     public virtual R VisitComposite(CompositeExpression e) => VisitUnsupported(e);
     public virtual R VisitCase(CaseExpression e) => VisitUnsupported(e);
     public virtual R VisitCast(CastExpression e) => VisitUnsupported(e);

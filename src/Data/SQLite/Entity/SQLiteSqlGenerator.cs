@@ -23,7 +23,7 @@ namespace Devart.Data.SQLite.Entity
     /// Both apply kinds always end in NotSupportedException; any other kind gets ArgumentException
     /// instead.
     /// </summary>
-    public override SqlFragment TranslateApply(JoinExpression2 expression)
+    public override SqlFragment TranslateApply(ApplyExpression expression)
     {
       string Str;
       if (expression.ExpressionKind == DbExpressionKind.OuterApply)

@@ -1,6 +1,6 @@
 namespace Devart.Common.Entity
 {
-  internal partial class JoinExpression2
+  internal partial class ApplyExpression
   {
     private ColumnReference left;
     private ColumnReference right;

@@ -1,12 +1,12 @@
 namespace Devart.Common.Entity
 {
-  internal partial class JoinExpression2 : DbExpression
+  internal partial class ApplyExpression : DbExpression
   {
     /// <summary>
     /// Holds the two inputs of a join or apply; the kind is given by the caller, and TranslateApply
     /// rejects the apply kinds.
     /// </summary>
-    public JoinExpression2(DbExpressionKind kind, ColumnReference left, ColumnReference right)
+    public ApplyExpression(DbExpressionKind kind, ColumnReference left, ColumnReference right)
       : base(kind)
     {
       this.SetLeft(left);
