@@ -25,7 +25,7 @@ namespace Devart.Common.Entity
 
     protected abstract Dictionary<string, TranslationHandler> PredicateMap { get; }
 
-    protected abstract Dictionary<string, string> PropertyMap { get; }
+    protected abstract Dictionary<string, string> AggregateMap { get; }
 
     protected abstract List<string> DiffUnitNameList { get; }
 
@@ -55,19 +55,19 @@ namespace Devart.Common.Entity
     public SqlFragment TranslateAggregate(ProjectionItem aggregate)
     {
       string name;
-      if (!PropertyMap.TryGetValue(aggregate.FunctionName, out name))
+      if (!AggregateMap.TryGetValue(aggregate.FunctionName, out name))
         name = aggregate.FunctionName;
       return WriteCall(name, aggregate.Distinct, aggregate.Arguments);
     }
 
     private SqlFragment WriteCall(string name, bool distinct, List<DbExpression> arguments)
     {
-      SqlStringBuilder builder = CreateSelect(context).Append(name).Append(distinct ? "(DISTINCT " : "(");
+      SqlStringBuilder builder = CreateBuilder(context).Append(name).Append(distinct ? "(DISTINCT " : "(");
       for (int i = 0; i < arguments.Count; i++)
       {
         if (i > 0)
           builder.Append(SqlSyntax.Instance.ParameterSeparator);
-        Command(arguments[i], context, builder);
+        AppendExpression(arguments[i], context, builder);
       }
       return builder.Append(")");
     }
@@ -100,29 +100,29 @@ namespace Devart.Common.Entity
           factor = "86400000000000";
           break;
       }
-      SqlStringBuilder builder = CreateSelect(context).Append("CAST(ROUND((julianday(");
-      Command(e.Arguments[1], context, builder);
+      SqlStringBuilder builder = CreateBuilder(context).Append("CAST(ROUND((julianday(");
+      AppendExpression(e.Arguments[1], context, builder);
       builder.Append(") - julianday(");
-      Command(e.Arguments[0], context, builder);
+      AppendExpression(e.Arguments[0], context, builder);
       return builder.Append(")) * ").Append(factor).Append(", 3) AS INTEGER)");
     }
 
-    protected static SqlStringBuilder CreateSelect(TranslationContext sqlgen)
+    protected static SqlStringBuilder CreateBuilder(TranslationContext sqlgen)
     {
       return new SqlStringBuilder();
     }
 
-    protected static void Command(DbExpression expression, TranslationContext sqlgen, SqlStringBuilder builder)
+    protected static void AppendExpression(DbExpression expression, TranslationContext sqlgen, SqlStringBuilder builder)
     {
       builder.Append(sqlgen.Translate(expression));
     }
 
     protected static SqlFragment TranslateLike(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder builder = CreateSelect(sqlgen).Append("(");
-      Command(e.Arguments[0], sqlgen, builder);
+      SqlStringBuilder builder = CreateBuilder(sqlgen).Append("(");
+      AppendExpression(e.Arguments[0], sqlgen, builder);
       builder.Append(" LIKE ");
-      Command(e.Arguments[1], sqlgen, builder);
+      AppendExpression(e.Arguments[1], sqlgen, builder);
       return builder.Append(")");
     }
   }

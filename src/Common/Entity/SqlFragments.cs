@@ -225,11 +225,7 @@ namespace Devart.Common.Entity
       get { return " > "; }
     }
 
-    /// <summary>
-    /// Multiplies the text that strftime gives by the number that follows, so a date part comes
-    /// back as a number.
-    /// </summary>
-    public string ForSingleRow
+    public string Multiplication
     {
       get { return " * "; }
     }

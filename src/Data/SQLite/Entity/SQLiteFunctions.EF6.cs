@@ -12,12 +12,12 @@ namespace Devart.Data.SQLite.Entity
     private static Dictionary<string, string> simpleFunctionNames;
     private static Dictionary<string, TranslationHandler> functionTranslators;
     private static Dictionary<string, TranslationHandler> predicateTranslators;
-    private static Dictionary<string, string> propertyNames;
-    private static List<string> diffPropertyNames;
-    private static List<string> dateTimeNames;
+    private static Dictionary<string, string> aggregateNames;
+    private static List<string> diffFunctionNames;
+    private static List<string> unsupportedNames;
 
-    internal SqliteFunctionTranslator(SQLiteSqlGenerator database)
-      : base(database)
+    internal SqliteFunctionTranslator(SQLiteSqlGenerator generator)
+      : base(generator)
     {
     }
 
@@ -33,15 +33,15 @@ namespace Devart.Data.SQLite.Entity
 
       predicateTranslators = new Dictionary<string, TranslationHandler>();
 
-      propertyNames = new Dictionary<string, string>();
+      aggregateNames = new Dictionary<string, string>();
 
-      diffPropertyNames = new List<string>();
+      diffFunctionNames = new List<string>();
 
-      dateTimeNames = new List<string>();
+      unsupportedNames = new List<string>();
 
 
       // SQLite specific BigCount function: 'COUNT' instead of 'COUNT_BIG'
-      propertyNames.Add("BigCount", "count");
+      aggregateNames.Add("BigCount", "count");
 
       // SQLite specific functions
       simpleFunctionNames.Add("ToLower", "ToLower");
@@ -53,7 +53,7 @@ namespace Devart.Data.SQLite.Entity
       // simpleFunctionNames unless the base class resolves the overlap.
       functionTranslators.Add("CurrentDateTime", TryTranslateCurrentDateTime);
       functionTranslators.Add("CurrentUtcDateTime", TryTranslateCurrentUtcDateTime);
-      functionTranslators.Add("Concat", TryTranslateConcat2);
+      functionTranslators.Add("Concat", TryTranslateConcat);
       functionTranslators.Add("Left", TryTranslateLeft);
       functionTranslators.Add("Right", TryTranslateRight);
       // The date-part letters are strftime format codes and are case-sensitive. "m" is month and
@@ -74,12 +74,12 @@ namespace Devart.Data.SQLite.Entity
 
 
       // Only these difference units are listed. Day and larger units are not in this list.
-      diffPropertyNames.Add("DiffHours");
-      diffPropertyNames.Add("DiffMinutes");
-      diffPropertyNames.Add("DiffSeconds");
-      diffPropertyNames.Add("DiffMilliseconds");
-      diffPropertyNames.Add("DiffMicroseconds");
-      diffPropertyNames.Add("DiffNanoseconds");
+      diffFunctionNames.Add("DiffHours");
+      diffFunctionNames.Add("DiffMinutes");
+      diffFunctionNames.Add("DiffSeconds");
+      diffFunctionNames.Add("DiffMilliseconds");
+      diffFunctionNames.Add("DiffMicroseconds");
+      diffFunctionNames.Add("DiffNanoseconds");
 
       // Predicate handlers produce boolean SQL, such as the infix MATCH below, rather than scalar
       // values.
@@ -102,19 +102,19 @@ namespace Devart.Data.SQLite.Entity
       get { return predicateTranslators; }
     }
 
-    protected override Dictionary<string, string> PropertyMap
+    protected override Dictionary<string, string> AggregateMap
     {
-      get { return propertyNames; }
+      get { return aggregateNames; }
     }
 
     protected override List<string> DiffUnitNameList
     {
-      get { return diffPropertyNames; }
+      get { return diffFunctionNames; }
     }
 
     protected override List<string> UnsupportedNameList
     {
-      get { return dateTimeNames; }
+      get { return unsupportedNames; }
     }
 
     /// <summary>
@@ -123,7 +123,7 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     private static SqlFragment TryTranslateCurrentDateTime(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
       tsqlResult.Append("datetime('now','localtime')");
       return tsqlResult;
     }
@@ -133,7 +133,7 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     private static SqlFragment TryTranslateCurrentUtcDateTime(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
       tsqlResult.Append("datetime('now')");
       return tsqlResult;
     }
@@ -174,14 +174,14 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     private static SqlFragment TryTranslateDatePart(string partName, TranslationContext sqlgen, DbExpression arg)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
       tsqlResult.Append("strftime('%");
       tsqlResult.Append(partName);
       tsqlResult.Append("'");
       tsqlResult.Append(SqlSyntax.Instance.ParameterSeparator);
-      Command(arg, sqlgen, tsqlResult);
+      AppendExpression(arg, sqlgen, tsqlResult);
       tsqlResult.Append(")");
-      tsqlResult.Append(SqlSyntax.Instance.ForSingleRow);
+      tsqlResult.Append(SqlSyntax.Instance.Multiplication);
       tsqlResult.Append("1");
       return tsqlResult;
     }
@@ -190,12 +190,12 @@ namespace Devart.Data.SQLite.Entity
     /// Emits exactly two operands, the first and second arguments joined by the concatenation
     /// operator.
     /// </summary>
-    private static SqlFragment TryTranslateConcat2(TranslationContext sqlgen, FunctionCall e)
+    private static SqlFragment TryTranslateConcat(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
-      Command(e.Arguments[0], sqlgen, tsqlResult);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
+      AppendExpression(e.Arguments[0], sqlgen, tsqlResult);
       tsqlResult.Append(SqlSyntax.Instance.Concatenation);
-      Command(e.Arguments[1], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[1], sqlgen, tsqlResult);
       return tsqlResult;
     }
 
@@ -205,13 +205,13 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     private static SqlFragment TryTranslateLeft(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
       tsqlResult.Append("substr(");
-      Command(e.Arguments[0], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[0], sqlgen, tsqlResult);
       tsqlResult.Append(SqlSyntax.Instance.ParameterSeparator);
       tsqlResult.Append("1");
       tsqlResult.Append(SqlSyntax.Instance.ParameterSeparator);
-      Command(e.Arguments[1], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[1], sqlgen, tsqlResult);
       tsqlResult.Append(")");
       return tsqlResult;
     }
@@ -223,30 +223,30 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     private static SqlFragment TryTranslateRight(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
 
       tsqlResult.Append("(CASE WHEN LENGTH(");
-      Command(e.Arguments[0], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[0], sqlgen, tsqlResult);
       tsqlResult.Append(")");
       tsqlResult.Append(SqlSyntax.Instance.GreaterThan);
       tsqlResult.Append("(");
-      Command(e.Arguments[1], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[1], sqlgen, tsqlResult);
       tsqlResult.Append(") THEN ");
 
       tsqlResult.Append("SUBSTR(");
-      Command(e.Arguments[0], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[0], sqlgen, tsqlResult);
       tsqlResult.Append(SqlSyntax.Instance.ParameterSeparator);
       // A negative start makes substr count from the end of the string, so -(2) starts at the
       // second-to-last character.
       tsqlResult.Append("-(");
-      Command(e.Arguments[1], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[1], sqlgen, tsqlResult);
       tsqlResult.Append(")");
       tsqlResult.Append(SqlSyntax.Instance.ParameterSeparator);
-      Command(e.Arguments[1], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[1], sqlgen, tsqlResult);
       tsqlResult.Append(")");
       tsqlResult.Append(" ELSE ");
 
-      Command(e.Arguments[0], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[0], sqlgen, tsqlResult);
       tsqlResult.Append(" END)");
 
       return tsqlResult;
@@ -263,33 +263,33 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     private static SqlFragment TryTranslateStartsWith(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
       tsqlResult.Append("StartsWith(");
-      Command(e.Arguments[1], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[1], sqlgen, tsqlResult);
       tsqlResult.Append(SqlSyntax.Instance.ParameterSeparator);
-      Command(e.Arguments[0], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[0], sqlgen, tsqlResult);
       tsqlResult.Append(")");
       return tsqlResult;
     }
 
     private static SqlFragment TryTranslateContains(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
       tsqlResult.Append("Contains(");
-      Command(e.Arguments[1], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[1], sqlgen, tsqlResult);
       tsqlResult.Append(SqlSyntax.Instance.ParameterSeparator);
-      Command(e.Arguments[0], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[0], sqlgen, tsqlResult);
       tsqlResult.Append(")");
       return tsqlResult;
     }
 
     private static SqlFragment TryTranslateEndsWith(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
       tsqlResult.Append("EndsWith(");
-      Command(e.Arguments[1], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[1], sqlgen, tsqlResult);
       tsqlResult.Append(SqlSyntax.Instance.ParameterSeparator);
-      Command(e.Arguments[0], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[0], sqlgen, tsqlResult);
       tsqlResult.Append(")");
       return tsqlResult;
     }
@@ -300,13 +300,13 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     private static SqlFragment TryTranslateTruncate(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
       tsqlResult.Append("Truncate(");
-      Command(e.Arguments[0], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[0], sqlgen, tsqlResult);
       if (e.Arguments.Count > 1)
       {
         tsqlResult.Append(SqlSyntax.Instance.ParameterSeparator);
-        Command(e.Arguments[1], sqlgen, tsqlResult);
+        AppendExpression(e.Arguments[1], sqlgen, tsqlResult);
       }
       else
       {
@@ -323,10 +323,10 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     private static SqlFragment TryTranslateMatch(TranslationContext sqlgen, FunctionCall e)
     {
-      SqlStringBuilder tsqlResult = CreateSelect(sqlgen);
-      Command(e.Arguments[0], sqlgen, tsqlResult);
+      SqlStringBuilder tsqlResult = CreateBuilder(sqlgen);
+      AppendExpression(e.Arguments[0], sqlgen, tsqlResult);
       tsqlResult.Append(" MATCH ");
-      Command(e.Arguments[1], sqlgen, tsqlResult);
+      AppendExpression(e.Arguments[1], sqlgen, tsqlResult);
 
       return tsqlResult;
     }
