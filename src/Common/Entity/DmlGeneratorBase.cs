@@ -56,7 +56,7 @@ namespace Devart.Common.Entity
 
     protected abstract TableExpressionBase CreateTableDefinition();
 
-    protected abstract DmlStatementContext CreateSqlBuilder(StringBuilder builder, ModificationCommandTree tree, bool flag);
+    protected abstract DmlStatementContext CreateStatementContext(StringBuilder builder, ModificationCommandTree tree, bool useParameters);
 
     protected abstract string GetIdentityFunction(PrimitiveTypeKind typeKind);
 
@@ -90,7 +90,7 @@ namespace Devart.Common.Entity
     public string Generate(ModificationCommandTree tree, DbCommand command)
     {
       StringBuilder builder = new StringBuilder();
-      DmlStatementContext context = CreateSqlBuilder(builder, tree, command != null);
+      DmlStatementContext context = CreateStatementContext(builder, tree, command != null);
       context.Command = command;
       string table = QuoteIdentifier(tree.Table.TableName());
       if (tree is InsertCommandTree)

@@ -37,7 +37,7 @@ namespace Devart.Common.Entity
         selectStatementStack = new Stack<SqlSelectStatement>();
         symbolTable = new SqlSymbolTable();
         writer = CreateSqlWriter();
-        functionTranslator = CreateExpressionFactory();
+        functionTranslator = CreateFunctionTranslator();
         VisitExpressionEnsureSqlStatement(query, true).WriteSql(writer);
         return writer.ToString();
       }
@@ -68,7 +68,7 @@ namespace Devart.Common.Entity
       throw new NotSupportedException(expression.ExpressionKind.ToString());
     }
 
-    public virtual SqlFragment TranslateSetOperation(ConstantLiteral expression)
+    public virtual SqlFragment TranslateConstantLiteral(ConstantLiteral expression)
     {
       return TranslateConstant(expression);
     }
@@ -80,7 +80,7 @@ namespace Devart.Common.Entity
       return builder;
     }
 
-    protected virtual SqlSelectStatement CreateFragment()
+    protected virtual SqlSelectStatement CreateSelectStatement()
     {
       return new SqlSelectStatement();
     }
@@ -91,7 +91,7 @@ namespace Devart.Common.Entity
 
     protected abstract FunctionMapperBase GetFunctionMapper();
 
-    protected abstract FunctionTranslatorBase CreateExpressionFactory();
+    protected abstract FunctionTranslatorBase CreateFunctionTranslator();
 
     /// <summary>
     /// A fragment is written as it is; a value as a SQL literal.
@@ -158,7 +158,7 @@ namespace Devart.Common.Entity
       SqlSelectStatement result = fragment as SqlSelectStatement;
       if (result == null)
       {
-        result = CreateFragment();
+        result = CreateSelectStatement();
         result.From().Append(fragment);
       }
       fromSymbol = result.FromSymbol ?? CreateSymbol(inputVarName, inputVarType);
@@ -178,7 +178,7 @@ namespace Devart.Common.Entity
         ListJoinColumns(oldStatement, oldStatement.FromSymbol, fromSymbol, fromSymbol.Name);
       else if (oldStatement.FromSymbol != null)
         fromSymbol.Columns = oldStatement.FromSymbol.Columns;
-      SqlSelectStatement result = CreateFragment();
+      SqlSelectStatement result = CreateSelectStatement();
       result.From().Append("(").Append(oldStatement).Append(")");
       return result;
     }
@@ -310,7 +310,7 @@ namespace Devart.Common.Entity
     /// </summary>
     public override SqlFragment VisitSingleElementList(SingleElementListExpression e)
     {
-      return AppendRow(CreateFragment(), e);
+      return AppendRow(CreateSelectStatement(), e);
     }
 
     public override SqlFragment VisitSort(SortExpression e)
@@ -341,7 +341,7 @@ namespace Devart.Common.Entity
 
     public override SqlFragment VisitJoin(JoinExpression e)
     {
-      SqlSelectStatement result = CreateFragment();
+      SqlSelectStatement result = CreateSelectStatement();
       SqlSymbol joinSymbol = new SqlSymbol(UniqueName("Join"));
       selectStatementStack.Push(result);
       symbolTable.EnterScope();
@@ -436,7 +436,7 @@ namespace Devart.Common.Entity
 
     public override SqlFragment VisitConstantLiteral(ConstantLiteral e)
     {
-      return TranslateSetOperation(e);
+      return TranslateConstantLiteral(e);
     }
 
     public override SqlFragment VisitDateTimeLiteral(DateTimeLiteral e)

@@ -71,9 +71,9 @@ namespace Devart.Data.SQLite.Entity
 
     protected override TableExpressionBase CreateTableDefinition() => new TableDefinition();
 
-    protected override DmlStatementContext CreateSqlBuilder(StringBuilder builder, ModificationCommandTree tree, bool flag)
+    protected override DmlStatementContext CreateStatementContext(StringBuilder builder, ModificationCommandTree tree, bool useParameters)
     {
-      return new SQLiteDmlStatementContext(builder, tree, flag, this.GetSqlConnection());
+      return new SQLiteDmlStatementContext(builder, tree, useParameters, this.GetProviderContext());
     }
 
     /// <summary>
@@ -81,6 +81,6 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     protected override string GetIdentityFunction(PrimitiveTypeKind typeKind) => "LAST_INSERT_ROWID()";
 
-    internal SQLiteProviderContext GetSqlConnection() => (SQLiteProviderContext) this.GetContext();
+    internal SQLiteProviderContext GetProviderContext() => (SQLiteProviderContext) this.GetContext();
   }
 }

@@ -25,18 +25,18 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     public override SqlFragment TranslateApply(ApplyExpression expression)
     {
-      string Str;
+      string applyName;
       if (expression.ExpressionKind == DbExpressionKind.OuterApply)
       {
-        Str = "OUTER APPLY";
+        applyName = "OUTER APPLY";
       }
       else
       {
         if (expression.ExpressionKind != DbExpressionKind.CrossApply)
           throw new ArgumentException(string.Format("Unexpected expression kind '{0}'", expression.ExpressionKind));
-        Str = "CROSS APPLY";
+        applyName = "CROSS APPLY";
       }
-      throw new NotSupportedException(string.Format("{0} is not supported by SQLite.", Str));
+      throw new NotSupportedException(string.Format("{0} is not supported by SQLite.", applyName));
     }
 
     /// <summary>
@@ -63,10 +63,7 @@ namespace Devart.Data.SQLite.Entity
       return statement;
     }
 
-    /// <summary>
-    /// Set operations arrive as constant literals here and are written out exactly as constants.
-    /// </summary>
-    public override SqlFragment TranslateSetOperation(ConstantLiteral expression)
+    public override SqlFragment TranslateConstantLiteral(ConstantLiteral expression)
     {
       return base.TranslateConstant(expression);
     }
@@ -101,7 +98,7 @@ namespace Devart.Data.SQLite.Entity
       return statement;
     }
 
-    protected override SqlSelectStatement CreateFragment()
+    protected override SqlSelectStatement CreateSelectStatement()
     {
       return new SQLiteSelectStatement(this);
     }
@@ -116,52 +113,52 @@ namespace Devart.Data.SQLite.Entity
       ITypeDescriptor type)
     {
       PrimitiveTypeKind primitiveTypeKind = type.GetTypeKind();
-      string str = null;
+      string typeName = null;
       switch (primitiveTypeKind)
       {
         case PrimitiveTypeKind.Binary:
-          str = "blob";
+          typeName = "blob";
           break;
         case PrimitiveTypeKind.String:
-          str = "text";
+          typeName = "text";
           break;
         case PrimitiveTypeKind.DateTime:
-          str = "datetime";
+          typeName = "datetime";
           break;
         case PrimitiveTypeKind.Single:
-          str = "real";
+          typeName = "real";
           break;
         case PrimitiveTypeKind.Double:
-          str = "double";
+          typeName = "double";
           break;
         case PrimitiveTypeKind.Decimal:
-          str = "numeric";
+          typeName = "numeric";
           break;
         case PrimitiveTypeKind.Byte:
         // Byte and SByte share one target type.
         case PrimitiveTypeKind.SByte:
-          str = "TINYINT";
+          typeName = "TINYINT";
           break;
         case PrimitiveTypeKind.Int16:
-          str = "smallint";
+          typeName = "smallint";
           break;
         case PrimitiveTypeKind.Int32:
-          str = "int32";
+          typeName = "int32";
           break;
         case PrimitiveTypeKind.Int64:
-          str = "bigint";
+          typeName = "bigint";
           break;
         case PrimitiveTypeKind.Boolean:
-          str = "boolean";
+          typeName = "boolean";
           break;
         case PrimitiveTypeKind.Guid:
-          str = "guid";
+          typeName = "guid";
           break;
       }
       builder.Append(" CAST(");
       this.WriteConstant(builder, value);
       builder.Append(" AS ");
-      builder.Append(str);
+      builder.Append(typeName);
       builder.Append(")");
     }
 
@@ -171,7 +168,7 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     protected override SqlWriterBase CreateSqlWriter()
     {
-      return new SQLiteSqlWriter(this.GetRawCommand());
+      return new SQLiteSqlWriter(this.GetProviderContext());
     }
 
     protected override FunctionMapperBase GetFunctionMapper()
@@ -179,12 +176,12 @@ namespace Devart.Data.SQLite.Entity
       return SQLiteFunctionMapper.Instance;
     }
 
-    protected override FunctionTranslatorBase CreateExpressionFactory()
+    protected override FunctionTranslatorBase CreateFunctionTranslator()
     {
       return new SqliteFunctionTranslator(this);
     }
 
-    internal SQLiteProviderContext GetRawCommand()
+    internal SQLiteProviderContext GetProviderContext()
     {
       return (SQLiteProviderContext) this.GetContext();
     }
