@@ -113,13 +113,13 @@ namespace Devart.Common.Entity
 
     protected abstract void DropTables(List<string> tablesToDelete);
 
-    protected abstract string QuoteSchemaName(string obj);
+    protected abstract string QuoteSchemaName(string name);
 
-    protected abstract string QuoteIdentifier(string obj);
+    protected abstract string QuoteIdentifier(string name);
 
     protected abstract ProviderFunctions GetProviderSettings();
 
-    protected abstract NameBuilder CreateSqlBuilder();
+    protected abstract NameBuilder CreateNameBuilder();
 
     protected abstract MigrationSqlGenerator CreateMigrationGenerator();
 

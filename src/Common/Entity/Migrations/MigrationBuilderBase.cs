@@ -12,7 +12,7 @@ namespace Devart.Common.Entity.Migrations
 {
   /// <summary>
   /// EF6's entry for Code-First Migrations: turns each operation into an action and has the
-  /// generator that BuildStatement gives (BuildTableStatement for a new table) write it. A foreign
+  /// generator that CreateGenerator gives (CreateTableGenerator for a new table) write it. A foreign
   /// key of a table that the same migration creates is written inside its CREATE TABLE, and one of
   /// a table that it drops goes with the table.
   /// </summary>
@@ -31,9 +31,9 @@ namespace Devart.Common.Entity.Migrations
       return services;
     }
 
-    protected abstract MigrationSqlGenerator BuildStatement(MigrationOperation node);
+    protected abstract MigrationSqlGenerator CreateGenerator(MigrationOperation operation);
 
-    protected abstract SqlScript BuildTableStatement(MigrationOperation node);
+    protected abstract SqlScript CreateTableGenerator(MigrationOperation operation);
 
     public override IEnumerable<MigrationStatement> Generate(IEnumerable<MigrationOperation> migrationOperations, string providerManifestToken)
     {
@@ -48,7 +48,7 @@ namespace Devart.Common.Entity.Migrations
       List<MigrationStatement> statements = new List<MigrationStatement>();
       foreach (KeyValuePair<MigrationOperation, List<ActionBase>> step in steps)
       {
-        MigrationSqlGenerator generator = step.Key is CreateTableOperation ? (MigrationSqlGenerator)BuildTableStatement(step.Key) : BuildStatement(step.Key);
+        MigrationSqlGenerator generator = step.Key is CreateTableOperation ? (MigrationSqlGenerator)CreateTableGenerator(step.Key) : CreateGenerator(step.Key);
         statements.AddRange(generator.Generate(step.Value).Select(sql => new MigrationStatement { Sql = sql }));
       }
       return statements;

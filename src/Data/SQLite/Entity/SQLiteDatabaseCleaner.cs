@@ -14,7 +14,7 @@ namespace Devart.Data.SQLite.Entity
   internal class SQLiteDatabaseCleaner : DatabaseScriptBase
   {
     private Dictionary<string, int> ColumnIndexMap;
-    private bool sequencePropertiesToEnsure;
+    private bool hasIntegerIdentityKey;
 
     internal SQLiteDatabaseCleaner(StoreItemCollection storeItemCollection,
       DbConnection connection, int? commandTimeout, ProviderSettings providerSettings)
@@ -48,20 +48,20 @@ namespace Devart.Data.SQLite.Entity
           // primary key handling.
           if (keyType == PrimitiveTypeKind.Int64 || keyType == PrimitiveTypeKind.Int32)
           {
-            sequencePropertiesToEnsure = true;
+            hasIntegerIdentityKey = true;
           }
         }
       }
 
       base.PrepareEntitySet(entitySet);
       // Reset so the next entity set starts with the flag cleared.
-      sequencePropertiesToEnsure = false;
+      hasIntegerIdentityKey = false;
     }
 
     protected override void ApplyEntitySetChanges(TableDefinition table, EntitySet entitySet)
     {
       // When the flag is set, no separate primary key is added for the table.
-      if (sequencePropertiesToEnsure == false)
+      if (hasIntegerIdentityKey == false)
         base.AddPrimaryKey(table, entitySet);
     }
 
@@ -115,7 +115,7 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     protected override string BuildObjectCountQuery(IEnumerable<EntitySet> entitySetList, bool deleteAll)
     {
-      NameBuilder names = CreateSqlBuilder();
+      NameBuilder names = CreateNameBuilder();
       if (deleteAll)
         names.AddCurrentSchema();
       foreach (EntitySet set in entitySetList)
@@ -162,11 +162,11 @@ namespace Devart.Data.SQLite.Entity
 
       string sqlToGetTableNames = "SELECT tbl_name FROM sqlite_master WHERE type = 'table'";
       // All names are collected before any action is built, so the reader is closed first.
-      using (DbDataReader tableNameDR = ExecuteReader(sqlToGetTableNames))
+      using (DbDataReader reader = ExecuteReader(sqlToGetTableNames))
       {
-        while (tableNameDR.Read())
+        while (reader.Read())
         {
-          string tableName = tableNameDR.GetString(0);
+          string tableName = reader.GetString(0);
 
           // sqlite_sequence is skipped because SQLite keeps and manages that table itself.
           if (tableName != "sqlite_sequence")
@@ -184,14 +184,14 @@ namespace Devart.Data.SQLite.Entity
       }
     }
 
-    protected override string QuoteSchemaName(string obj)
+    protected override string QuoteSchemaName(string name)
     {
-      return SQLiteQuoting.UnquoteCompositeName(obj);
+      return SQLiteQuoting.UnquoteCompositeName(name);
     }
 
-    protected override string QuoteIdentifier(string obj)
+    protected override string QuoteIdentifier(string name)
     {
-      return SQLiteQuoting.Quote(obj);
+      return SQLiteQuoting.Quote(name);
     }
 
     protected override ProviderFunctions GetProviderSettings()
@@ -199,7 +199,7 @@ namespace Devart.Data.SQLite.Entity
       return SQLiteFunctions.Instance;
     }
 
-    protected override NameBuilder CreateSqlBuilder()
+    protected override NameBuilder CreateNameBuilder()
     {
       return new SQLiteNameBuilder();
     }

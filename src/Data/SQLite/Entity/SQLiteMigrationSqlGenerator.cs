@@ -41,7 +41,7 @@ namespace Devart.Data.SQLite.Entity
     {
       if (!SQLiteServices.SupportsColumnRename)
         throw new NotSupportedException(
-          string.Format("SQLite {0} does not support renaming a column ({1}.{2}).", new object[] { SQLiteServices.ServerVersion, action.TableName, action.Name, SQLiteServices.ServerVersion }) +
+          string.Format("SQLite {0} does not support renaming a column ({1}.{2}).", SQLiteServices.ServerVersion, action.TableName, action.Name) +
           " SQLite 3.25 or higher is required to run this DDL statement correctly.");
 
       base.WriteRenameColumn(action);

@@ -14,12 +14,12 @@ namespace Devart.Data.SQLite.Entity.Migrations
     {
     }
 
-    protected override MigrationSqlGenerator BuildStatement(MigrationOperation node)
+    protected override MigrationSqlGenerator CreateGenerator(MigrationOperation operation)
     {
       return new SQLiteMigrationSqlGenerator((SQLiteProviderServices)GetProviderServices());
     }
 
-    protected override SqlScript BuildTableStatement(MigrationOperation node)
+    protected override SqlScript CreateTableGenerator(MigrationOperation operation)
     {
       // Builds the generator with the builder's services; no builder setting is read by a generator.
       return new SQLiteMigrationSqlGenerator((SQLiteProviderServices)GetProviderServices());
