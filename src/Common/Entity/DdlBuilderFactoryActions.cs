@@ -351,12 +351,12 @@ namespace Devart.Common.Entity
   }
 
   /// <summary>
-  /// Column names are held in rows, and one value per row and column in the two-dimensional values
-  /// array. No check ties their sizes together.
+  /// Column names are held in columns, and one value per row and column in the two-dimensional
+  /// values array. No check ties their sizes together.
   /// </summary>
   internal class DbInsertDataAction : ListAction
   {
-    private string[] rows;
+    private string[] columns;
     private string[,] values;
 
     protected DbInsertDataAction()
@@ -369,14 +369,14 @@ namespace Devart.Common.Entity
       return new DbInsertDataAction();
     }
 
-    public string[] GetRows()
+    public string[] GetColumns()
     {
-      return rows;
+      return columns;
     }
 
-    public void SetRows(string[] value)
+    public void SetColumns(string[] value)
     {
-      rows = value;
+      columns = value;
     }
 
     public string[,] GetValues()

@@ -11,7 +11,7 @@ namespace Devart.Common.Entity
   /// </summary>
   internal sealed class EdmTypeDescriptor : FunctionCall, INamedType2, IFacetedType, ITypeDescriptor
   {
-    private string firstName;
+    private string name;
     private string typeName;
     private bool isAbstract;
     private string baseTypeName;
@@ -24,19 +24,19 @@ namespace Devart.Common.Entity
       return new EdmTypeDescriptor();
     }
 
-    public string GetFirstName()
+    public string GetName()
     {
-      return firstName;
+      return name;
     }
 
-    public void SetNameValue(string value)
+    public void SetName(string value)
     {
-      firstName = value;
+      name = value;
     }
 
     void INamedType2.SetName(string value)
     {
-      SetNameValue(value);
+      SetName(value);
     }
 
     public string GetTypeName()
@@ -245,7 +245,7 @@ namespace Devart.Common.Entity
     }
 
     /// <summary>
-    /// The type kind and the argument count are read-only here; their setters throw.
+    /// The type kind and the argument index are read-only here; their setters throw.
     /// </summary>
     public void SetTypeKind(PrimitiveTypeKind value)
     {
@@ -262,7 +262,7 @@ namespace Devart.Common.Entity
       return GetArgumentIndex();
     }
 
-    public void SetArgumentCount(int value)
+    public void SetArgumentIndex(int value)
     {
       throw new NotSupportedException();
     }
