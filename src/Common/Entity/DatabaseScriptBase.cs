@@ -117,7 +117,7 @@ namespace Devart.Common.Entity
 
     protected abstract string QuoteIdentifier(string name);
 
-    protected abstract ProviderFunctions GetProviderSettings();
+    protected abstract ProviderFunctions GetProviderFunctions();
 
     protected abstract NameBuilder CreateNameBuilder();
 

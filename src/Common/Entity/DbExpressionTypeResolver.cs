@@ -125,7 +125,7 @@ namespace Devart.Common.Entity
         return e.Input.Expression.Accept<ITypeDescriptor>(this);
       }
 
-      public override ITypeDescriptor VisitTypeDescriptor(FunctionCall e)
+      public override ITypeDescriptor VisitFunction(FunctionCall e)
       {
         return e;
       }

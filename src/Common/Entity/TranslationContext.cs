@@ -574,7 +574,7 @@ namespace Devart.Common.Entity
       return builder.Append("))");
     }
 
-    public override SqlFragment VisitTypeDescriptor(FunctionCall e)
+    public override SqlFragment VisitFunction(FunctionCall e)
     {
       return functionTranslator.Translate(e);
     }

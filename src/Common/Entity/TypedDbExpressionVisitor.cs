@@ -22,7 +22,7 @@ namespace Devart.Common.Entity
     public virtual R Visit(CastWrapperExpression e) => VisitCastWrapper(e);
     public virtual R Visit(GroupingExpression e) => VisitGrouping(e);
     public virtual R Visit(FilterExpression e) => VisitFilter(e);
-    public virtual R Visit(FunctionCall e) => VisitTypeDescriptor(e);
+    public virtual R Visit(FunctionCall e) => VisitFunction(e);
     public virtual R Visit(GroupByExpression e) => VisitGroupBy(e);
     public virtual R Visit(WrapperExpression e) => VisitWrapper(e);
     public virtual R Visit(ScalarSubqueryExpression e) => VisitScalarSubquery(e);
@@ -67,7 +67,7 @@ namespace Devart.Common.Entity
     public virtual R VisitCastWrapper(CastWrapperExpression e) => VisitUnsupported(e);
     public virtual R VisitGrouping(GroupingExpression e) => VisitUnsupported(e);
     public virtual R VisitFilter(FilterExpression e) => VisitUnsupported(e);
-    public virtual R VisitTypeDescriptor(FunctionCall e) => VisitUnsupported(e);
+    public virtual R VisitFunction(FunctionCall e) => VisitUnsupported(e);
     public virtual R VisitGroupBy(GroupByExpression e) => VisitUnsupported(e);
     public virtual R VisitWrapper(WrapperExpression e) => VisitUnsupported(e);
     public virtual R VisitScalarSubquery(ScalarSubqueryExpression e) => VisitUnsupported(e);

@@ -194,7 +194,7 @@ namespace Devart.Data.SQLite.Entity
       return SQLiteQuoting.Quote(name);
     }
 
-    protected override ProviderFunctions GetProviderSettings()
+    protected override ProviderFunctions GetProviderFunctions()
     {
       return SQLiteFunctions.Instance;
     }
