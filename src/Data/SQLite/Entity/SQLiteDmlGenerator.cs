@@ -40,8 +40,7 @@ namespace Devart.Data.SQLite.Entity
       DmlStatementContext context)
     {
       List<KeyValuePair<string, string>> keyValuePairList = base.GetChangeCountColumns(tree, context);
-      KeyValuePair<string, string> keyValuePair = new KeyValuePair<string, string>("CHANGES()", "1");
-      keyValuePairList.Add(keyValuePair);
+      keyValuePairList.Add(new KeyValuePair<string, string>("CHANGES()", "1"));
       return keyValuePairList;
     }
 

@@ -125,8 +125,7 @@ namespace Devart.Data.SQLite.Entity
       Writer.Append(table.TableName());
       Writer.Append(" USING ");
 
-      SQLiteTableType tableType = table.GetTableType();
-      switch (tableType)
+      switch (table.GetTableType())
       {
         case SQLiteTableType.Fts3:
           Writer.Append("fts3");

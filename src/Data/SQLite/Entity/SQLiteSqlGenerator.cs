@@ -112,9 +112,8 @@ namespace Devart.Data.SQLite.Entity
       object value,
       ITypeDescriptor type)
     {
-      PrimitiveTypeKind primitiveTypeKind = type.GetTypeKind();
       string typeName = null;
-      switch (primitiveTypeKind)
+      switch (type.GetTypeKind())
       {
         case PrimitiveTypeKind.Binary:
           typeName = "blob";
