@@ -44,7 +44,7 @@ namespace Devart.Data.SQLite.Entity
     /// </summary>
     public override object Clone()
     {
-      ICloneable cloneable = ((DbCommand) this.GetStoreCommand()) as ICloneable;
+      ICloneable cloneable = this.GetStoreCommand() as ICloneable;
       if (cloneable == null)
         throw new InvalidOperationException("Clonable command waiting.");
       return new SQLiteCommand((DbCommandBase) cloneable.Clone(), this.GetCommandInfo(), this.GetResultTypes(), this.BatchSize(), this.GetDmlGenerator(), this.entityContext);
